@@ -1,0 +1,6 @@
+namespace System.Windows.Controls
+{
+    public class Control
+    {
+    }
+}
