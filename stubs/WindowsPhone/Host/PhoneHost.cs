@@ -33,6 +33,18 @@ namespace WindowsPhone.StandIn
             HasExited = false;
         }
 
+        /// <summary>Runs what the app's dispatcher has queued; returns how many actions ran.</summary>
+        public static int DoEvents()
+        {
+            return System.Windows.Threading.Dispatcher.Current.RunPending();
+        }
+
+        /// <summary>Waits until the app's dispatcher has work or the time is up.</summary>
+        public static bool WaitForWork(TimeSpan timeout)
+        {
+            return System.Windows.Threading.Dispatcher.Current.WaitForWork(timeout);
+        }
+
         internal static void ShowMessage(string text)
         {
             if (text == null)

@@ -1,6 +1,7 @@
+// Stand-in for System.Windows.Media.Animation. (Skeleton: the media stand-in grows it.)
 namespace System.Windows.Media.Animation
 {
-    public class Storyboard
+    public abstract class Timeline : DependencyObject
     {
     }
 }
