@@ -108,6 +108,12 @@ namespace System.Windows
     {
         private readonly Dictionary<DependencyProperty, object> m_values = new Dictionary<DependencyProperty, object>();
 
+        /// <summary>The bindings set on this object's properties, or null.</summary>
+        private Dictionary<DependencyProperty, Data.BindingExpression> m_bindings;
+
+        /// <summary>Told of each real change of a property (bindings whose source this object is), or null.</summary>
+        private List<Action<DependencyProperty>> m_changeListeners;
+
         /// <summary>
         /// The names of the XAML whose root this object is (set by Application.LoadComponent and
         /// DataTemplate.LoadContent), or null.
@@ -151,12 +157,32 @@ namespace System.Windows
             return m_values.TryGetValue(dp, out value) ? value : DependencyProperty.UnsetValue;
         }
 
+        /// <summary>
+        /// Sets the value. On a property with a TwoWay binding the value also goes to the binding's
+        /// source; any other binding of the property is replaced by the value.
+        /// </summary>
         public void SetValue(DependencyProperty dp, object value)
         {
             if (dp == null)
             {
                 throw new ArgumentNullException("dp");
             }
+            Data.BindingExpression binding = GetBinding(dp);
+            if (binding != null && !binding.IsTwoWay)
+            {
+                RemoveBinding(dp);
+                binding = null;
+            }
+            SetValueCore(dp, value);
+            if (binding != null)
+            {
+                binding.UpdateSource();
+            }
+        }
+
+        /// <summary>Sets the value and keeps the property's binding (the binding itself sets it so).</summary>
+        internal void SetValueCore(DependencyProperty dp, object value)
+        {
             value = Coerce(dp, value);
             object oldValue = GetValue(dp);
             m_values[dp] = value;
@@ -165,9 +191,58 @@ namespace System.Windows
 
         public void ClearValue(DependencyProperty dp)
         {
+            RemoveBinding(dp);
             object oldValue = GetValue(dp);
             m_values.Remove(dp);
             OnValueSet(dp, oldValue, GetValue(dp));
+        }
+
+        internal Data.BindingExpression GetBinding(DependencyProperty dp)
+        {
+            Data.BindingExpression binding;
+            return m_bindings != null && m_bindings.TryGetValue(dp, out binding) ? binding : null;
+        }
+
+        internal IEnumerable<Data.BindingExpression> Bindings
+        {
+            get { return m_bindings == null ? new Data.BindingExpression[0] : new List<Data.BindingExpression>(m_bindings.Values).ToArray(); }
+        }
+
+        internal void SetBindingExpression(DependencyProperty dp, Data.BindingExpression binding)
+        {
+            RemoveBinding(dp);
+            if (m_bindings == null)
+            {
+                m_bindings = new Dictionary<DependencyProperty, Data.BindingExpression>();
+            }
+            m_bindings[dp] = binding;
+        }
+
+        private void RemoveBinding(DependencyProperty dp)
+        {
+            Data.BindingExpression binding = GetBinding(dp);
+            if (binding != null)
+            {
+                m_bindings.Remove(dp);
+                binding.Detach();
+            }
+        }
+
+        internal void AddChangeListener(Action<DependencyProperty> listener)
+        {
+            if (m_changeListeners == null)
+            {
+                m_changeListeners = new List<Action<DependencyProperty>>();
+            }
+            m_changeListeners.Add(listener);
+        }
+
+        internal void RemoveChangeListener(Action<DependencyProperty> listener)
+        {
+            if (m_changeListeners != null)
+            {
+                m_changeListeners.Remove(listener);
+            }
         }
 
         /// <summary>The value the object has when none is set; elements override it to inherit.</summary>
@@ -188,6 +263,13 @@ namespace System.Windows
             if (callback != null)
             {
                 callback(this, e);
+            }
+            if (m_changeListeners != null)
+            {
+                foreach (Action<DependencyProperty> listener in m_changeListeners.ToArray())
+                {
+                    listener(dp);
+                }
             }
         }
 

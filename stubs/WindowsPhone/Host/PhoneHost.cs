@@ -39,6 +39,48 @@ namespace WindowsPhone.StandIn
             return System.Windows.Threading.Dispatcher.Current.RunPending();
         }
 
+        /// <summary>The time on the host's clock: how far AdvanceClock has moved it since the start.</summary>
+        public static TimeSpan ClockTime
+        {
+            get { return System.Windows.Threading.HostClock.Now; }
+        }
+
+        /// <summary>
+        /// Moves the host's clock on: each DispatcherTimer ticks as often as its interval has passed
+        /// (in time order; one with no interval ticks once), and the dispatcher's queue is run after
+        /// each tick and at the end.
+        /// </summary>
+        public static void AdvanceClock(TimeSpan time)
+        {
+            if (time < TimeSpan.Zero)
+            {
+                throw new ArgumentOutOfRangeException("time");
+            }
+            TimeSpan until = System.Windows.Threading.HostClock.Now + time;
+            HashSet<System.Windows.Threading.DispatcherTimer> tickedWithoutInterval = new HashSet<System.Windows.Threading.DispatcherTimer>();
+            DoEvents();
+            while (true)
+            {
+                System.Windows.Threading.DispatcherTimer timer = System.Windows.Threading.DispatcherTimer.NextDue(until, tickedWithoutInterval);
+                if (timer == null)
+                {
+                    break;
+                }
+                if (timer.Interval == TimeSpan.Zero)
+                {
+                    tickedWithoutInterval.Add(timer);
+                }
+                if (timer.Due > System.Windows.Threading.HostClock.Now)
+                {
+                    System.Windows.Threading.HostClock.Now = timer.Due;
+                }
+                timer.RaiseTick();
+                DoEvents();
+            }
+            System.Windows.Threading.HostClock.Now = until;
+            DoEvents();
+        }
+
         /// <summary>Waits until the app's dispatcher has work or the time is up.</summary>
         public static bool WaitForWork(TimeSpan timeout)
         {
