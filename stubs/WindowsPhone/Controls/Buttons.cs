@@ -22,7 +22,7 @@ namespace System.Windows.Controls.Primitives
             RoutedEventHandler handler = Click;
             if (handler != null)
             {
-                handler(this, new RoutedEventArgs { OriginalSource = this });
+                handler(this, new RoutedEventArgs());
             }
         }
 
@@ -108,7 +108,7 @@ namespace System.Windows.Controls.Primitives
                 OnCheckedChanged(isChecked);
                 if (handler != null)
                 {
-                    handler(this, new RoutedEventArgs { OriginalSource = this });
+                    handler(this, new RoutedEventArgs());
                 }
             }
         }

@@ -310,9 +310,9 @@ namespace System.Windows.Controls
             Focused = control;
             if (old != null)
             {
-                Routing.Bubble(old, element => element.RaiseLostFocus(new RoutedEventArgs { OriginalSource = old }));
+                Routing.Bubble(old, element => element.RaiseLostFocus(new RoutedEventArgs()));
             }
-            Routing.Bubble(control, element => element.RaiseGotFocus(new RoutedEventArgs { OriginalSource = control }));
+            Routing.Bubble(control, element => element.RaiseGotFocus(new RoutedEventArgs()));
         }
     }
 }

@@ -581,7 +581,7 @@ namespace System.Windows.Controls.Primitives
             SelectionChangedEventHandler handler = SelectionChanged;
             if (handler != null)
             {
-                handler(this, new SelectionChangedEventArgs(removed, added) { OriginalSource = this });
+                handler(this, new SelectionChangedEventArgs(removed, added));
             }
         }
 

@@ -278,9 +278,20 @@ namespace System.Windows.Controls
                 TextChangedEventHandler handler = TextChanged;
                 if (handler != null)
                 {
-                    handler(this, new TextChangedEventArgs { OriginalSource = this });
+                    handler(this, new TextChangedEventArgs());
                 }
             }
+        }
+
+        // A touch on the box gives it the focus (the phone's keyboard comes up); the touch goes on
+        // to the box's handlers and its parents.
+        internal override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            if (!e.Handled && IsEnabled)
+            {
+                Focus();
+            }
+            base.OnMouseLeftButtonDown(e);
         }
 
         /// <summary>A typed character replaces the selection; MaxLength (when set) limits the text.</summary>
@@ -359,9 +370,20 @@ namespace System.Windows.Controls
                 RoutedEventHandler handler = PasswordChanged;
                 if (handler != null)
                 {
-                    handler(this, new RoutedEventArgs { OriginalSource = this });
+                    handler(this, new RoutedEventArgs());
                 }
             }
+        }
+
+        // A touch on the box gives it the focus (the phone's keyboard comes up); the touch goes on
+        // to the box's handlers and its parents.
+        internal override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            if (!e.Handled && IsEnabled)
+            {
+                Focus();
+            }
+            base.OnMouseLeftButtonDown(e);
         }
 
         internal void Type(char c)

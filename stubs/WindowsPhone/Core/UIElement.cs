@@ -15,8 +15,6 @@ namespace System.Windows
         public RoutedEventArgs()
         {
         }
-
-        public object OriginalSource { get; internal set; }
     }
 
     public abstract class UIElement : DependencyObject
@@ -463,7 +461,7 @@ namespace System.Windows
             RoutedEventHandler handler = Loaded;
             if (handler != null)
             {
-                handler(this, new RoutedEventArgs { OriginalSource = this });
+                handler(this, new RoutedEventArgs());
             }
             foreach (UIElement child in new List<UIElement>(VisualChildren))
             {

@@ -16,7 +16,17 @@ namespace System.Windows
             Path = path;
         }
 
+        /// <summary>The path of a dependency property (given as the property itself).</summary>
+        public PropertyPath(object parameter)
+        {
+            DependencyProperty = parameter as DependencyProperty;
+            Path = DependencyProperty != null ? DependencyProperty.Name : Convert.ToString(parameter, CultureInfo.InvariantCulture);
+        }
+
         public string Path { get; private set; }
+
+        /// <summary>The dependency property the path was made from, or null (a path of names).</summary>
+        internal DependencyProperty DependencyProperty { get; private set; }
     }
 }
 

@@ -101,9 +101,9 @@ namespace WindowsPhone.StandIn
             }
             UIElement source = s_captured ?? ElementAt(point) ?? s_pressed;
             UpdateEntered(PathOf(source), point);
-            MouseEventArgs move = new MouseEventArgs(point) { OriginalSource = source };
+            MouseEventArgs move = new MouseEventArgs(point);
             Bubble(source, element => element.OnMouseMove(move), null);
-            ManipulationDeltaEventArgs delta = new ManipulationDeltaEventArgs { OriginalSource = s_pressed };
+            ManipulationDeltaEventArgs delta = new ManipulationDeltaEventArgs();
             Bubble(s_pressed, element =>
             {
                 element.RaiseManipulationDelta(delta);
@@ -126,9 +126,9 @@ namespace WindowsPhone.StandIn
             }
             Point point = s_last;
             UIElement source = s_captured ?? (s_tapped != null ? s_tapped[0] : null) ?? ElementAt(point) ?? s_pressed;
-            MouseButtonEventArgs up = new MouseButtonEventArgs(point) { OriginalSource = source };
+            MouseButtonEventArgs up = new MouseButtonEventArgs(point);
             Bubble(source, element => element.OnMouseLeftButtonUp(up), () => up.Handled);
-            ManipulationCompletedEventArgs completed = new ManipulationCompletedEventArgs { OriginalSource = s_pressed };
+            ManipulationCompletedEventArgs completed = new ManipulationCompletedEventArgs();
             Bubble(s_pressed, element => element.RaiseManipulationCompleted(completed), () => completed.Handled);
             s_down = false;
             s_captured = null;
@@ -180,7 +180,7 @@ namespace WindowsPhone.StandIn
                 {
                     passwordBox.Type(c);
                 }
-                KeyEventArgs up = new KeyEventArgs(key) { OriginalSource = focused };
+                KeyEventArgs up = new KeyEventArgs(key);
                 Bubble(focused, element => element.OnKeyUp(up), () => up.Handled);
             }
         }
@@ -227,9 +227,9 @@ namespace WindowsPhone.StandIn
             s_last = point;
             s_captured = null;
             UpdateEntered(PathOf(element), point);
-            MouseButtonEventArgs down = new MouseButtonEventArgs(point) { OriginalSource = element };
+            MouseButtonEventArgs down = new MouseButtonEventArgs(point);
             Bubble(element, e => e.OnMouseLeftButtonDown(down), () => down.Handled);
-            ManipulationStartedEventArgs started = new ManipulationStartedEventArgs { OriginalSource = element };
+            ManipulationStartedEventArgs started = new ManipulationStartedEventArgs();
             Bubble(element, e => e.RaiseManipulationStarted(started), () => started.Handled);
         }
 
@@ -252,7 +252,7 @@ namespace WindowsPhone.StandIn
                 if (!path.Contains(element))
                 {
                     s_entered.Remove(element);
-                    element.RaiseMouseLeave(new MouseEventArgs(point) { OriginalSource = element });
+                    element.RaiseMouseLeave(new MouseEventArgs(point));
                 }
             }
             for (int i = path.Count - 1; i >= 0; i--)
@@ -260,7 +260,7 @@ namespace WindowsPhone.StandIn
                 if (!s_entered.Contains(path[i]))
                 {
                     s_entered.Add(path[i]);
-                    path[i].RaiseMouseEnter(new MouseEventArgs(point) { OriginalSource = path[i] });
+                    path[i].RaiseMouseEnter(new MouseEventArgs(point));
                 }
             }
         }
