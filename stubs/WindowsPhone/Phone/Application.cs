@@ -12,6 +12,7 @@ namespace System.Windows
 
         private readonly List<object> m_lifetimeObjects = new List<object>();
         private readonly List<IApplicationService> m_startedServices = new List<IApplicationService>();
+        private UIElement m_rootVisual;
 
         public Application()
         {
@@ -26,8 +27,16 @@ namespace System.Windows
 
         public ResourceDictionary Resources { get; set; }
 
-        /// <summary>The element the phone shows.</summary>
-        public UIElement RootVisual { get; set; }
+        /// <summary>The element the phone shows: setting it shows its tree (Loaded is raised in it).</summary>
+        public UIElement RootVisual
+        {
+            get { return m_rootVisual; }
+            set
+            {
+                m_rootVisual = value;
+                LoadedTracker.SetRoot(value);
+            }
+        }
 
         /// <summary>Objects that live as long as the app; services among them are started with it.</summary>
         public IList ApplicationLifetimeObjects
