@@ -64,8 +64,9 @@ namespace BRARIBEX.Common.Controls
             SetText(newValue);
         }
 
-        private void SetText(string text)
+        public void SetText(string text)
         {
+            Text = text;
             // A null Text shows as an empty label instead of passing null to the TextBlock.
             if (text == null)
             {
@@ -103,8 +104,9 @@ namespace BRARIBEX.Common.Controls
             SetSubText(newValue);
         }
 
-        private void SetSubText(string subText)
+        public void SetSubText(string subText)
         {
+            SubText = subText;
             // A null SubText shows as an empty second line in the same way.
             if (subText == null)
             {
@@ -120,6 +122,11 @@ namespace BRARIBEX.Common.Controls
         {
             get { return (TextWrapping)GetValue(SubTextWrappingProperty); }
             set { SetValue(SubTextWrappingProperty, value); }
+        }
+
+        public void SetSubTextWrap(bool wrap)
+        {
+            SubTextWrapping = wrap ? TextWrapping.Wrap : TextWrapping.NoWrap;
         }
 
         private static void OnIsCheckedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -145,6 +152,11 @@ namespace BRARIBEX.Common.Controls
         private void SetIsChecked(bool? isChecked)
         {
             checkbox.IsChecked = isChecked;
+        }
+
+        public void SetChecked(bool isChecked)
+        {
+            IsChecked = isChecked;
         }
 
         private static void OnCustomHeightChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -213,6 +225,11 @@ namespace BRARIBEX.Common.Controls
             subTextStackPanel.Height = height;
         }
 
+        public void SetSubTextHeight(uint height)
+        {
+            CustomSubTextHeight = height;
+        }
+
         private static void OnPageOrientationChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var ctrl = d as CompCtrlCheckBox;
@@ -231,6 +248,11 @@ namespace BRARIBEX.Common.Controls
         private void OnPageOrientationChanged(PageOrientation oldValue, PageOrientation newValue)
         {
             ChangeOrientation(newValue);
+        }
+
+        public void OnOrientedChanged(object sender, OrientationChangedEventArgs e)
+        {
+            PageOrientation = e.Orientation;
         }
 
         private void ChangeOrientation(PageOrientation orientation)
@@ -282,6 +304,17 @@ namespace BRARIBEX.Common.Controls
             checkbox.Unchecked += checkbox_Unchecked;
             checkbox.Indeterminate += checkbox_Indeterminate;
             checkbox.Loaded += OnLoaded;
+        }
+
+        /// <summary>
+        /// The height and the wrapping of the text and of the sub text, in the order of the
+        /// properties above.
+        /// </summary>
+        public CompCtrlCheckBox(uint height, bool textWrap, bool subTextWrap) : this()
+        {
+            CustomHeight = height;
+            TextWrapping = textWrap ? TextWrapping.Wrap : TextWrapping.NoWrap;
+            SetSubTextWrap(subTextWrap);
         }
 
         public void OnLoaded(object sender, RoutedEventArgs e)

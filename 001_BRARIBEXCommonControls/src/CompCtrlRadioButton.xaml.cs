@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
-using BRARIBEX.Common.Controls.CompoundControl.ViewModel;
 using BRARIBEX.Common.Controls.Utils;
 using Microsoft.Phone.Controls;
 

@@ -13,7 +13,8 @@ namespace BRARIBEX.Common.Controls
 {
     /// <summary>
     /// Screen-turn transition for a Canvas layout: snapshots the root, fades the snapshot out and
-    /// fades the sub root in while the root rotates back to zero degrees.
+    /// fades the sub root in while the root rotates back to zero degrees. A Grid layout has no sub
+    /// root to fade, so only the snapshot fade and the root rotation are animated.
     /// </summary>
     public class OrientationChangeEffect
     {
@@ -25,7 +26,7 @@ namespace BRARIBEX.Common.Controls
         readonly double OpacityTime = 470;
         readonly double RotateTime = 500;
         DevOri devOri = DevOri.right;
-        Canvas tmp_root;
+        Panel tmp_root;
         Canvas tmp_sub_root;
 
         /// <summary>
@@ -52,7 +53,7 @@ namespace BRARIBEX.Common.Controls
         /// Orientation is compared against "LandscapeRight" and "LandscapeLeft"; any other string
         /// is handled as a turn back to portrait.
         /// </summary>
-        public void StartEffect(Canvas root, Canvas subroot, string orientation)
+        public void StartEffect(Panel root, Canvas subroot, string orientation)
         {
             tmp_root = root;
             tmp_sub_root = subroot;
@@ -63,7 +64,8 @@ namespace BRARIBEX.Common.Controls
             if (root.Children.Contains(imgScreen))
             {
                 root.Children.Remove(imgScreen);
-                subroot.Opacity = 1;
+                if (subroot != null)
+                    subroot.Opacity = 1;
             }
 
             // Must run before the orientation branch, because the size and position setters write
@@ -111,6 +113,17 @@ namespace BRARIBEX.Common.Controls
             sbImageBG.Begin();
             sbImageBG.Completed += sbImageBG_Completed;
          
+        }
+
+        /// <summary>
+        /// The Grid variant: the rotation pivots at a quarter of the width and half of the height,
+        /// not at the default top-left corner, and Canvas.Left and Canvas.Top are set on the
+        /// snapshot even though its parent is a Grid.
+        /// </summary>
+        public void StartEffect(Grid root, string orientation)
+        {
+            root.RenderTransformOrigin = new Point(0.25, 0.5);
+            StartEffect(root, null, orientation);
         }
 
         // add a parameter for controlling animation
@@ -217,7 +230,7 @@ namespace BRARIBEX.Common.Controls
           
             rtRoot = new RotateTransform();
             // Replaces any transform already on the root; the rotation pivots on the default
-            // origin.
+            // origin for a Canvas, and on the origin the Grid variant set.
             tmp_root.RenderTransform = rtRoot;
             sbImageBG = new Storyboard();
             tmp_root.Children.Add(imgScreen);
@@ -279,8 +292,11 @@ namespace BRARIBEX.Common.Controls
             Storyboard.SetTarget(daImageOpacity, imgScreen);
             Storyboard.SetTargetProperty(daImageOpacity, new PropertyPath(Image.OpacityProperty));
 
+            if (tmp_sub_root != null)
+            {
             Storyboard.SetTarget(daRootOpacity, tmp_sub_root);
             Storyboard.SetTargetProperty(daRootOpacity, new PropertyPath(Canvas.OpacityProperty));
+            }
 
             Storyboard.SetTarget(daRootRotate, rtRoot);
             Storyboard.SetTargetProperty(daRootRotate, new PropertyPath("Angle"));
@@ -293,7 +309,8 @@ namespace BRARIBEX.Common.Controls
         private void AddToStoryboard()
         {
             sbImageBG.Children.Add(daImageOpacity);
-            sbImageBG.Children.Add(daRootOpacity);
+            if (tmp_sub_root != null)
+                sbImageBG.Children.Add(daRootOpacity);
             sbImageBG.Children.Add(daRootRotate);
         }
     }

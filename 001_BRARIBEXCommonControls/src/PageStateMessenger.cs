@@ -36,6 +36,30 @@ namespace BRARIBEX.Common.Controls {
 			restoreRecipient = recipient;
 		}
 
+		/// <summary>
+		/// Both handlers are registered against the same recipient so that one Unregister call
+		/// can drop the pair together.
+		/// </summary>
+		public static void Register( object recipient, Action<TSaveMessage> saveAction, Action<TRestoreMessage> restoreAction ) {
+			Register( recipient, saveAction );
+			Register( recipient, restoreAction );
+		}
+
+		/// <summary>
+		/// Recipients should call this when they go away, since the static messenger lives for the
+		/// whole app domain.
+		/// </summary>
+		public static void Unregister( object recipient ) {
+			messenger.Unregister<TSaveMessage>( recipient );
+			messenger.Unregister<TRestoreMessage>( recipient );
+			if( recipient == saveRecipient ) {
+				saveRecipient = null;
+			}
+			if( recipient == restoreRecipient ) {
+				restoreRecipient = null;
+			}
+		}
+
 		public static void Send( TSaveMessage message ) {
 			messenger.Send<TSaveMessage>( message );
 		}

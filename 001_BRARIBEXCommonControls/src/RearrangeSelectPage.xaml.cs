@@ -14,10 +14,8 @@ using System.Windows.Threading;
 
 using Microsoft.Phone.Controls;
 
-using BRARIBEX.Common.Controls.Resources;
 using BRARIBEX.Common.Controls.Utils;
 
-using Res = BRARIBEX.Common.Controls.Resources;
 
 namespace BRARIBEX.Common.Controls
 {

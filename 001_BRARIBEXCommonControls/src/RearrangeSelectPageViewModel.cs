@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using BRARIBEX.Common.Controls.CompoundControl.ViewModel;
 using BRARIBEX.Common.Controls.Utils;
 
 namespace BRARIBEX.Common.Controls

@@ -454,7 +454,7 @@ namespace BRARIBEX.Common.Controls
             Boolean isLightTheme = ((themeBrush.Color.R + themeBrush.Color.G + themeBrush.Color.B) / 3.0 >= 127.5);
             // Static, so this setting is shared by every item context in the app, not just this
             // page.
-            SelectPageItemContext.PhoneTheme = (isLightTheme) ? PhoneTheme.LIGHT : PhoneTheme.DARK;
+            SelectPageItemContext.PhoneTheme = (isLightTheme) ? PhoneTheme.PT_LIGHT : PhoneTheme.PT_DARK;
             LayoutRoot.Background = (isLightTheme) ? 
                 new SolidColorBrush(Color.FromArgb(255, 222, 223, 222)) :
                 new SolidColorBrush(Color.FromArgb(255, 24, 28, 24));

@@ -66,8 +66,9 @@ namespace BRARIBEX.Common.Controls
         /// The app name is always shown in lower case; null or empty clears the header instead of
         /// calling ToLower on null.
         /// </summary>
-        private void SetAppName(string appName)
+        public void SetAppName(string appName)
         {
+            AppName = appName;
             if (!string.IsNullOrEmpty(appName))
                 App_Header.Text = appName.ToLower();
             else
@@ -99,8 +100,9 @@ namespace BRARIBEX.Common.Controls
         /// <summary>
         /// The title is always shown in upper case; null or empty clears it.
         /// </summary>
-        private void SetTitle(string title)
+        public void SetTitle(string title)
         {
+            Title = title;
             if (!string.IsNullOrEmpty(title))
                 Title_placeholder.Text = title.ToUpper();
             else
@@ -168,6 +170,11 @@ namespace BRARIBEX.Common.Controls
         private void OnPageOrientationChanged(PageOrientation oldValue, PageOrientation newValue)
         {
             ChangeOrientation(newValue);
+        }
+
+        public void SettingsPageOrientedChanged(object sender, OrientationChangedEventArgs e)
+        {
+            PageOrientation = e.Orientation;
         }
         /// <summary>
         /// The effect is started before the control is resized and the visual state changed, and

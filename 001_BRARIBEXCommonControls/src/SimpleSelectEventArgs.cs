@@ -22,5 +22,10 @@ namespace BRARIBEX.Common.Controls
         /// Gets the value of selected index.
         /// </summary>
         public int SelectIndex { get; private set; }
+
+        /// <summary>
+        /// The selected index under the name the view model reads, as in SelectEventArgs.
+        /// </summary>
+        public int SelectedIndex { get { return this.SelectIndex; } }
     }
 }

@@ -4,40 +4,6 @@ using GalaSoft.MvvmLight.Command;
 
 namespace BRARIBEX.Common.Controls
 {
-    internal class SimpleSelectPageSavePageStateMessage
-    {
-        public SimpleSelectPageSavePageStateMessage(PrimitiveSerializer serializer)
-        {
-            Serializer = serializer;
-        }
-
-        public PrimitiveSerializer Serializer { get; private set; }
-    }
-
-    internal class SimpleSelectPageRestorePageStateMessage
-    {
-        public SimpleSelectPageRestorePageStateMessage(PrimitiveDeserializer deserializer)
-        {
-            Deserializer = deserializer;
-        }
-
-        public PrimitiveDeserializer Deserializer { get; private set; }
-    }
-
-    internal class SimpleSelectPageMessenger : PageStateMessenger<SimpleSelectPageSavePageStateMessage, SimpleSelectPageRestorePageStateMessage>
-    {
-    }
-
-    public class SimpleSelectEventArgs : EventArgs
-    {
-        public SimpleSelectEventArgs(int selectedIndex)
-        {
-            SelectedIndex = selectedIndex;
-        }
-
-        public int SelectedIndex { get; private set; }
-    }
-
     /// <summary>
     /// SelectedIndex uses -1 to mean nothing is chosen.
     /// </summary>

@@ -3,9 +3,9 @@ using System.Windows.Media;
 using System.Windows.Controls;
 using System.Windows.Documents;
 
-namespace BRARIBEX.Common.Controls
+namespace BRARIBEX.Common.Controls.Utils
 {
-    class Util
+    partial class Util
     {
         /// <summary>
         /// Colours length characters starting at beginIndex and leaves the rest plain. Out-of-range

@@ -1,4 +1,5 @@
 using BRARIBEX.Debug.Log;
+using BRARIBEX.Shell.Registry;
 using System;
 
 namespace BRARIBEX.Common.Controls.Utils
@@ -10,6 +11,17 @@ namespace BRARIBEX.Common.Controls.Utils
         /// used.
         /// </summary>
         private static BRARIBEXLog logger = new BRARIBEXLog("BRARIBEXCommonControls");
+
+        /// <summary>
+        /// The shared settings store, handed over at start-up by Util.Init. The logger writes to
+        /// standard error and reads no setting from it.
+        /// </summary>
+        private static BRARIBEXRegistry registry;
+
+        public static void Init(BRARIBEXRegistry settings)
+        {
+            registry = settings;
+        }
 
         public static void LogInfo(string str, params object[] args)
         {

@@ -5,7 +5,7 @@ namespace BRARIBEX.Common.Controls.Utils
     /// <summary>
     /// Start-up helper that passes the shared settings store on to the debug logger.
     /// </summary>
-    public class Util
+    public partial class Util
     {
         public static void Init(BRARIBEXRegistry registry)
         {
