@@ -190,7 +190,8 @@ namespace AttentivePhone
             uint uGSNR = 0;
             uint uP = 0;
 
-            // Initialize BRARIBEX Registry
+            // Initialize BRARIBEX Registry. Init answers 0 (RESULT_SUCCESS) for success, and the
+            // registry is read, written and deinitialized below only then.
             if (null != m_braribexRegistry)
             {
                 uP = m_braribexRegistry.Init();
@@ -201,7 +202,7 @@ namespace AttentivePhone
             // GSNRSetting and change only their own bit.
             if (type == SENSOR_POCKET_MODE) // Pocket mode save to PSNRSetting directly
             {
-                if (null != m_braribexRegistry && uP != RESULT_SUCCESS)
+                if (null != m_braribexRegistry && uP == RESULT_SUCCESS)
                 {
                     bStatus = m_braribexRegistry.RegistrySetDWORD(
                         (BRARIBEXRegistry.E_HKEY)BRARIBEX.Common.Controls.BRARIBEXControlPanel.PlatformRegistry.BRARIBEX_LOCAL_MACHINE,
@@ -216,7 +217,7 @@ namespace AttentivePhone
             {
                 // GSNRSetting is read first so that bits belonging to the other sensors survive
                 // the write below. uGSNR stays 0 if the read is skipped.
-                if (null != m_braribexRegistry && uP != RESULT_SUCCESS)
+                if (null != m_braribexRegistry && uP == RESULT_SUCCESS)
                 {
                     bStatus = m_braribexRegistry.RegistryGetDWORD(
                         (BRARIBEXRegistry.E_HKEY)BRARIBEX.Common.Controls.BRARIBEXControlPanel.PlatformRegistry.BRARIBEX_LOCAL_MACHINE,
@@ -251,7 +252,7 @@ namespace AttentivePhone
                 {
                     uGSNR &= ~bitMask;
                 }
-                if (null != m_braribexRegistry && uP != RESULT_SUCCESS)
+                if (null != m_braribexRegistry && uP == RESULT_SUCCESS)
                 {
                     bStatus = m_braribexRegistry.RegistrySetDWORD(
                         (BRARIBEXRegistry.E_HKEY)BRARIBEX.Common.Controls.BRARIBEXControlPanel.PlatformRegistry.BRARIBEX_LOCAL_MACHINE,
@@ -262,7 +263,7 @@ namespace AttentivePhone
                 }
             }
             // Deintialize BRARIBEX Registry
-            if (null != m_braribexRegistry && uP != RESULT_SUCCESS)
+            if (null != m_braribexRegistry && uP == RESULT_SUCCESS)
             {
                 uP = m_braribexRegistry.Deinit();
                 GetInterface.comInterface.DebugLog("[AttentivePhone]: Reg Deinit=" + uP);
