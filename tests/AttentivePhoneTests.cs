@@ -175,7 +175,7 @@ namespace AttentivePhone.Tests
 
             List<CompCtrlCheckBox> items = Find<CompCtrlCheckBox>(m_app.RootVisual);
             Assert.Equal(new double[] { 98, 98, 123, 123 }, items.Select(i => i.Height));
-            Assert.Equal(new double[] { 65, 65, 65, 75 }, items.Select(SubTextGap));
+            Assert.Equal(new double[] { 65, 65, 65, 75 }, items.Select(i => i.CustomSubTextHeight));
         }
 
         // ---- the phone ----
@@ -259,11 +259,6 @@ namespace AttentivePhone.Tests
         private List<string> ScreenTexts()
         {
             return Find<TextBlock>(m_app.RootVisual).Select(t => t.Text).ToList();
-        }
-
-        private static double SubTextGap(CompCtrlCheckBox item)
-        {
-            return 0; // TODO: from 001's layout
         }
 
         private static List<T> Find<T>(DependencyObject root) where T : DependencyObject
