@@ -28,6 +28,9 @@ namespace System.Windows
         public static readonly DependencyProperty IsHitTestVisibleProperty =
             DependencyProperty.Register("IsHitTestVisible", typeof(bool), typeof(UIElement), new PropertyMetadata(true));
 
+        public static readonly DependencyProperty RenderTransformProperty =
+            DependencyProperty.Register("RenderTransform", typeof(Transform), typeof(UIElement), new PropertyMetadata(null));
+
         public static readonly DependencyProperty RenderTransformOriginProperty =
             DependencyProperty.Register("RenderTransformOrigin", typeof(Point), typeof(UIElement), new PropertyMetadata(new Point()));
 
@@ -51,6 +54,13 @@ namespace System.Windows
         {
             get { return (bool)GetValue(IsHitTestVisibleProperty); }
             set { SetValue(IsHitTestVisibleProperty, value); }
+        }
+
+        /// <summary>How the element is turned or moved when drawn; kept as a value (places ignore it).</summary>
+        public Transform RenderTransform
+        {
+            get { return (Transform)GetValue(RenderTransformProperty); }
+            set { SetValue(RenderTransformProperty, value); }
         }
 
         public Point RenderTransformOrigin
