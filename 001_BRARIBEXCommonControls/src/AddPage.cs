@@ -45,31 +45,6 @@ namespace BRARIBEX.Common.Controls
 
         private bool isOrientationChangeAnimationEnabled;
 
-        #region UI Generated Controls
-        internal System.Windows.Controls.UserControl userControl;
-        internal System.Windows.Controls.Canvas LayoutRoot;
-        internal System.Windows.VisualStateGroup OrientationStates;
-        internal System.Windows.VisualState PortraitUp;
-        internal System.Windows.Media.Animation.Storyboard PortraitUpSB;
-        internal System.Windows.VisualState LandscapeRight;
-        internal System.Windows.Media.Animation.Storyboard LandscapeRightSB;
-        internal System.Windows.VisualState LandscapeLeft;
-        internal System.Windows.Media.Animation.Storyboard LandscapeLeftSB;
-        internal System.Windows.VisualState LandscapeRight_HideAppName;
-        internal System.Windows.Media.Animation.Storyboard LandscapeRight_HideAppName_SB;
-        internal System.Windows.VisualState LandscapeLeft_HideAppName;
-        internal System.Windows.Media.Animation.Storyboard LandscapeLeft_HideAppName_SB;
-        internal System.Windows.Controls.Canvas LayoutSubRoot;
-        internal System.Windows.Controls.TextBlock Title_placeholder;
-        internal System.Windows.Controls.TextBlock App_Header;
-        internal CompCtrlEditBox edt_Edit_box;
-        internal System.Windows.Controls.Canvas List_BOX_add;
-        internal SListBox lbx_add;
-        internal System.Windows.Controls.TextBlock lbx_info;
-        internal System.Windows.Controls.ContentControl focus_dummy;
-        internal System.Windows.Controls.ProgressBar progressBar;
-        #endregion
-
         #endregion
 
         #region Public Events
@@ -994,5 +969,85 @@ namespace BRARIBEX.Common.Controls
         }
 
         #endregion Private Static Properties
+    }
+}
+namespace BRARIBEX.Common.Controls
+{
+    #region Messages
+
+    /// <summary>
+    /// Message sent when AddPage state needs to be saved; the same as AddSelectPage's, under its
+    /// own type so that each page gets only its own messages.
+    /// </summary>
+    internal class AddPageSavePageStateMessage : AddSelectPageSavePageStateMessage
+    {
+        public AddPageSavePageStateMessage(PrimitiveSerializer serializer) : base(serializer)
+        { }
+    }
+
+    /// <summary>
+    /// Message sent when AddPage state needs to be restored.
+    /// </summary>
+    internal class AddPageRestorePageStateMessage : AddSelectPageRestorePageStateMessage
+    {
+        public AddPageRestorePageStateMessage(PrimitiveDeserializer deserializer) : base(deserializer)
+        { }
+    }
+
+    #endregion
+
+    /// <summary>
+    /// Provides data for the AddPage events: the index of the tapped row, or the keyword.
+    /// </summary>
+    public class AddEventArgs : EventArgs
+    {
+        public AddEventArgs(int selectedIndex)
+        {
+            SelectedIndex = selectedIndex;
+            KeyWord = string.Empty;
+        }
+
+        public AddEventArgs(string keyWord)
+        {
+            SelectedIndex = -1;
+            KeyWord = keyWord;
+        }
+
+        public int SelectedIndex { get; private set; }
+
+        public string KeyWord { get; private set; }
+    }
+
+    /// <summary>
+    /// One row of the add list (Text, SubText).
+    /// </summary>
+    public class AddPageItemContext : AddSelectPageItemContext
+    {
+        public AddPageItemContext(string text, string subText) : base(text, subText)
+        { }
+    }
+
+    /// <summary>
+    /// Base for the view models of add pages: saving and restoring its state (PageViewModelBase)
+    /// sends the page-state messages to the AddPage.
+    /// </summary>
+    public abstract class AddPageViewModel : PageViewModelBase
+    {
+        protected AddPageViewModel()
+            : base(string.Format("{0}\\ADDPAGE.dat", "BRARIBEX_COMMON_CONTROLS"))
+        { }
+
+        protected sealed override void InitProperty()
+        { }
+
+        protected sealed override void OnSavePageState(PrimitiveSerializer serializer)
+        {
+            PageStateMessenger<AddPageSavePageStateMessage, AddPageRestorePageStateMessage>.Send(new AddPageSavePageStateMessage(serializer));
+        }
+
+        protected sealed override void OnRestorePageState(PrimitiveDeserializer deserializer)
+        {
+            PageStateMessenger<AddPageSavePageStateMessage, AddPageRestorePageStateMessage>.Send(new AddPageRestorePageStateMessage(deserializer));
+        }
     }
 }
