@@ -8,9 +8,6 @@ namespace System.Windows.Controls
 {
     public class Control : FrameworkElement
     {
-        public static readonly DependencyProperty BackgroundProperty =
-            DependencyProperty.Register("Background", typeof(Brush), typeof(Control), new PropertyMetadata(null));
-
         public static readonly DependencyProperty ForegroundProperty =
             DependencyProperty.Register("Foreground", typeof(Brush), typeof(Control), new PropertyMetadata(null));
 
@@ -28,12 +25,6 @@ namespace System.Windows.Controls
 
         protected Control()
         {
-        }
-
-        public Brush Background
-        {
-            get { return (Brush)GetValue(BackgroundProperty); }
-            set { SetValue(BackgroundProperty, value); }
         }
 
         public Brush Foreground

@@ -352,7 +352,8 @@ namespace System.Windows.Controls
         {
         }
 
-        public bool IsSelected { get; internal set; }
+        /// <summary>Whether the list has this item selected.</summary>
+        internal bool IsSelected { get; set; }
 
         // A press followed by a release over the item (both not handled by an element inside it)
         // selects it, as a tap does.

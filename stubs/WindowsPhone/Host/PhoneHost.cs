@@ -39,12 +39,6 @@ namespace WindowsPhone.StandIn
             return System.Windows.Threading.Dispatcher.Current.RunPending();
         }
 
-        /// <summary>The time on the host's clock: how far AdvanceClock has moved it since the start.</summary>
-        public static TimeSpan ClockTime
-        {
-            get { return System.Windows.Threading.HostClock.Now; }
-        }
-
         /// <summary>
         /// Moves the host's clock on: each DispatcherTimer ticks as often as its interval has passed
         /// (in time order; one with no interval ticks once), and the dispatcher's queue is run after

@@ -25,12 +25,6 @@ namespace WindowsPhone.StandIn
         private static List<UIElement> s_tapped;
         private static List<UIElement> s_entered = new List<UIElement>();
 
-        /// <summary>True while a finger is on the screen.</summary>
-        public static bool IsPressed
-        {
-            get { return s_down; }
-        }
-
         /// <summary>The top-left corner of the element on the screen (the shown tree's coordinates).</summary>
         public static Point PositionOf(UIElement element)
         {
@@ -183,12 +177,6 @@ namespace WindowsPhone.StandIn
                 KeyEventArgs up = new KeyEventArgs(key);
                 Bubble(focused, element => element.OnKeyUp(up), () => up.Handled);
             }
-        }
-
-        /// <summary>The element with the focus (a text box after a tap on it), or null.</summary>
-        public static UIElement FocusedElement
-        {
-            get { return FocusTracker.Focused; }
         }
 
         internal static bool Capture(UIElement element)
