@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Data;
 using System.Windows.Markup;
 using System.Xml;
 using System.Xml.Linq;
@@ -184,13 +185,13 @@ namespace System.Windows
             }
             Type type = property != null ? property.PropertyType : dp.PropertyType;
             object value = Value(text, type, node);
-            if (IsBinding(value))
+            if (value is Binding)
             {
-                if (dp == null)
+                if (dp == null || !(target is FrameworkElement))
                 {
                     throw Error(node, name + " is not a dependency property: no {Binding}");
                 }
-                target.GetType().GetMethod("SetBinding").Invoke(target, new object[] { dp, value });
+                ((FrameworkElement)target).SetBinding(dp, (Binding)value);
             }
             else if (property != null && property.GetSetMethod() != null)
             {
@@ -370,10 +371,9 @@ namespace System.Windows
         }
 
         // {Binding Path, Name=Value, ...}
-        private object CreateBinding(string arguments, XObject node)
+        private Binding CreateBinding(string arguments, XObject node)
         {
-            Type bindingType = typeof(DependencyObject).Assembly.GetType("System.Windows.Data.Binding");
-            object binding = Activator.CreateInstance(bindingType);
+            Binding binding = new Binding();
             foreach (string part in arguments.Split(','))
             {
                 string argument = part.Trim();
@@ -384,7 +384,7 @@ namespace System.Windows
                 int equals = argument.IndexOf('=');
                 string name = equals < 0 ? "Path" : argument.Substring(0, equals).Trim();
                 string text = equals < 0 ? argument : argument.Substring(equals + 1).Trim();
-                PropertyInfo property = bindingType.GetProperty(name);
+                PropertyInfo property = typeof(Binding).GetProperty(name);
                 if (property == null)
                 {
                     throw Error(node, "Binding has no " + name);
@@ -392,11 +392,6 @@ namespace System.Windows
                 property.SetValue(binding, Value(text, property.PropertyType, node));
             }
             return binding;
-        }
-
-        private static bool IsBinding(object value)
-        {
-            return value != null && value.GetType().FullName == "System.Windows.Data.Binding";
         }
 
         // The resources of the objects being loaded, innermost first; then the application's and the theme's.
@@ -411,9 +406,7 @@ namespace System.Windows
                     return resources[key];
                 }
             }
-            MethodInfo find = typeof(DependencyObject).Assembly.GetType("System.Windows.ResourceLookup")
-                .GetMethod("Find", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-            object found = find.Invoke(null, new object[] { null, key });
+            object found = ResourceLookup.Find(null, key);
             if (found == null)
             {
                 throw Error(node, "no resource " + key);

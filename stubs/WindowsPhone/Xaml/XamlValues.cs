@@ -3,13 +3,13 @@
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
 
 namespace System.Windows
 {
     internal static class XamlValues
     {
-        private static readonly Assembly s_standIn = typeof(DependencyObject).Assembly;
-
         /// <summary>The text as a value of type; resolveType finds a type named in XAML.</summary>
         internal static object Convert(string text, Type type, Func<string, Type> resolveType)
         {
@@ -46,34 +46,28 @@ namespace System.Windows
             {
                 return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
             }
-            switch (type.FullName)
+            if (type == typeof(Color))
             {
-                case "System.Windows.Media.Color":
-                    return Color(text);
-                case "System.Windows.Media.Brush":
-                case "System.Windows.Media.SolidColorBrush":
-                    return Activator.CreateInstance(s_standIn.GetType("System.Windows.Media.SolidColorBrush"), Color(text));
-                case "System.Windows.Media.ImageSource":
-                case "System.Windows.Media.Imaging.BitmapSource":
-                case "System.Windows.Media.Imaging.BitmapImage":
-                    return Activator.CreateInstance(s_standIn.GetType("System.Windows.Media.Imaging.BitmapImage"), new Uri(text, UriKind.RelativeOrAbsolute));
-                case "System.Windows.Duration":
-                    if (text != "Automatic" && text != "Forever")
-                    {
-                        return Activator.CreateInstance(type, TimeSpan.Parse(text, CultureInfo.InvariantCulture));
-                    }
-                    break;
-                case "System.Windows.GridLength":
-                    if (text.EndsWith("*"))
-                    {
-                        ConstructorInfo star = type.GetConstructors().First(c => c.GetParameters().Length == 2);
-                        double factor = text == "*" ? 1 : double.Parse(text.TrimEnd('*'), CultureInfo.InvariantCulture);
-                        return star.Invoke(new[] { factor, Enum.Parse(star.GetParameters()[1].ParameterType, "Star") });
-                    }
-                    break;
+                return ParseColor(text);
+            }
+            if (type == typeof(Brush) || type == typeof(SolidColorBrush))
+            {
+                return new SolidColorBrush(ParseColor(text));
+            }
+            if (type == typeof(ImageSource) || type == typeof(BitmapSource) || type == typeof(BitmapImage))
+            {
+                return new BitmapImage(new Uri(text, UriKind.RelativeOrAbsolute));
+            }
+            if (type == typeof(Duration) && text != "Automatic" && text != "Forever")
+            {
+                return new Duration(TimeSpan.Parse(text, CultureInfo.InvariantCulture));
+            }
+            if (type == typeof(GridLength) && text.EndsWith("*"))
+            {
+                return new GridLength(text == "*" ? 1 : double.Parse(text.TrimEnd('*'), CultureInfo.InvariantCulture), GridUnitType.Star);
             }
             // A named value of the type (GridLength.Auto, Duration.Forever) or of its list (FontWeights.Bold).
-            foreach (Type owner in new[] { type, s_standIn.GetType(type.FullName + "s") })
+            foreach (Type owner in new[] { type, type.Assembly.GetType(type.FullName + "s") })
             {
                 object named = owner == null ? null : Named(owner, text);
                 if (named != null && type.IsInstanceOfType(named))
@@ -103,24 +97,23 @@ namespace System.Windows
         }
 
         // "#AARRGGBB", "#RRGGBB" or a name of Colors.
-        private static object Color(string text)
+        private static Color ParseColor(string text)
         {
-            Type colorType = s_standIn.GetType("System.Windows.Media.Color");
             if (!text.StartsWith("#"))
             {
-                object named = Named(s_standIn.GetType("System.Windows.Media.Colors"), text);
+                object named = Named(typeof(Colors), text);
                 if (named == null)
                 {
                     throw new FormatException("unknown color " + text);
                 }
-                return named;
+                return (Color)named;
             }
             uint argb = uint.Parse(text.Substring(1), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
             if (text.Length == 7)
             {
                 argb |= 0xFF000000;
             }
-            return colorType.GetMethod("FromArgb").Invoke(null, new object[] { (byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb });
+            return Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb);
         }
 
         private static object Named(Type owner, string name)
