@@ -71,7 +71,18 @@ namespace WindowsPhone.StandIn.Host
                 {
                     break;
                 }
+                if (line.ToLowerInvariant() == "deactivate")
+                {
+                    Console.WriteLine("(the app is in the background)");
+                    continue;
+                }
                 PrintScreen();
+            }
+            // The end of the typed input leaves the app as Back does.
+            if (!Phone.HasExited)
+            {
+                Lifetime.Close();
+                Pump();
             }
             return 0;
         }
