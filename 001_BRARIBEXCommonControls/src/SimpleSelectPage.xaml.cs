@@ -117,9 +117,9 @@ namespace BRARIBEX.Common.Controls
             }
         }
 
-        public ICollection<SelectPageItemContext> Items
+        public ICollection<string> Items
         {
-            get { return GetValue(ItemsProperty) as ICollection<SelectPageItemContext>; }
+            get { return GetValue(ItemsProperty) as ICollection<string>; }
             set { SetValue(ItemsProperty, value); }
         }
 

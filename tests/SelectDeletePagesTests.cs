@@ -1,0 +1,566 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Windows.Navigation;
+using BRARIBEX.Common.Controls;
+using Microsoft.Phone.Controls;
+using WindowsPhone.StandIn;
+using Xunit;
+
+namespace AttentivePhone.Tests
+{
+    /// <summary>
+    /// The library's select, delete and setting pages as a caller uses them: a view model subclass,
+    /// the page on a phone page with its properties bound to the view model and each page event
+    /// handed to the view model's command of the same name, then taps through the touch screen.
+    /// </summary>
+    [Collection("Device")]
+    public class SelectDeletePagesTests
+    {
+        public SelectDeletePagesTests()
+        {
+            Phone.Reset();
+            Phone.DoEvents();
+        }
+
+        // ---- SelectPage ----
+
+        private class SelectModel : SelectPageViewModel
+        {
+            public readonly List<int> Selections = new List<int>();
+            public readonly List<int> IconSelections = new List<int>();
+
+            public SelectModel(int count)
+            {
+                AppName = "Ringtones";
+                Title = "Pick one";
+                Items = Enumerable.Range(0, count).Select(i => new SelectPageItemContext("Tone " + i)).ToList();
+            }
+
+            public void Refill(int count)
+            {
+                Items = Enumerable.Range(0, count).Select(i => new SelectPageItemContext("Alarm " + i)).ToList();
+            }
+
+            protected override void OnSelected(SelectEventArgs arg)
+            {
+                Selections.Add(arg.SelectedIndex);
+            }
+
+            protected override void OnIconSelected(SelectEventArgs arg)
+            {
+                IconSelections.Add(arg.SelectedIndex);
+            }
+        }
+
+        private static SelectPage BindSelectPage(SelectModel model, List<int> raised, List<int> iconRaised)
+        {
+            SelectPage page = new SelectPage();
+            Bind(page, model, "AppName", "Title", "Items", "SelectedIndex");
+            page.Selected += (s, e) => { raised.Add(e.SelectedIndex); model.Selected.Execute(e); };
+            page.IconSelected += (s, e) => { iconRaised.Add(e.SelectedIndex); model.IconSelected.Execute(e); };
+            return page;
+        }
+
+        [Fact]
+        public void SelectPageTappingARowRaisesSelectedAndTheViewModelFollows()
+        {
+            SelectModel model = new SelectModel(4);
+            List<int> raised = new List<int>(), iconRaised = new List<int>();
+            SelectPage page = BindSelectPage(model, raised, iconRaised);
+            Show(page);
+
+            Tap(Rows(page)[2]);
+
+            Assert.Equal(new[] { 2 }, raised);
+            Assert.Equal(2, model.SelectedIndex);
+            Assert.Equal(new[] { 2 }, model.Selections);
+            Assert.Empty(iconRaised);
+            Assert.Equal(2, List(page).SelectedIndex);
+        }
+
+        [Fact]
+        public void SelectPageTappingARowIconRaisesIconSelected()
+        {
+            SelectModel model = new SelectModel(4);
+            List<int> raised = new List<int>(), iconRaised = new List<int>();
+            SelectPage page = BindSelectPage(model, raised, iconRaised);
+            Show(page);
+
+            Tap(Find<Border>(Rows(page)[3]).Single());
+
+            Assert.Equal(new[] { 3 }, iconRaised);
+            Assert.Equal(new[] { 3 }, model.IconSelections);
+            Assert.Equal(3, model.SelectedIndex);
+            // The icon's tap is no selection of the row by the user.
+            Assert.Empty(raised);
+            Assert.Empty(model.Selections);
+        }
+
+        [Fact]
+        public void SelectPageIconPressThatDriftsTwentyPixelsIsNoTap()
+        {
+            SelectModel model = new SelectModel(4);
+            List<int> raised = new List<int>(), iconRaised = new List<int>();
+            SelectPage page = BindSelectPage(model, raised, iconRaised);
+            Show(page);
+            Point icon = Middle(Find<Border>(Rows(page)[1]).Single());
+
+            TouchScreen.Press(icon);
+            TouchScreen.Move(new Point(icon.X, icon.Y + 19));
+            TouchScreen.Release();
+            Assert.Equal(new[] { 1 }, iconRaised);
+
+            TouchScreen.Press(icon);
+            TouchScreen.Move(new Point(icon.X, icon.Y + 20));
+            TouchScreen.Move(icon);
+            TouchScreen.Release();
+            Assert.Equal(new[] { 1 }, iconRaised);
+            Assert.Empty(raised);
+        }
+
+        [Fact]
+        public void SelectPageNewItemsClearTheSelectionRaisingNothing()
+        {
+            SelectModel model = new SelectModel(4);
+            List<int> raised = new List<int>(), iconRaised = new List<int>();
+            SelectPage page = BindSelectPage(model, raised, iconRaised);
+            Show(page);
+            Tap(Rows(page)[1]);
+
+            model.Refill(3);
+
+            Assert.Equal(-1, model.SelectedIndex);
+            Assert.Equal(-1, List(page).SelectedIndex);
+            Assert.Equal(3, Rows(page).Count);
+            Assert.Equal(new[] { 1 }, raised);
+        }
+
+        // ---- SimpleSelectPage ----
+
+        private class SimpleSelectModel : SimpleSelectPageViewModel
+        {
+            public readonly List<int> Selections = new List<int>();
+
+            public SimpleSelectModel(params string[] items)
+            {
+                AppName = "Clock";
+                Title = "Snooze";
+                Items = items;
+            }
+
+            public void Choose(int index)
+            {
+                SelectedIndex = index;
+            }
+
+            protected override void OnSelected(SimpleSelectEventArgs arg)
+            {
+                Selections.Add(arg.SelectedIndex);
+            }
+        }
+
+        private static SimpleSelectPage BindSimpleSelectPage(SimpleSelectModel model, List<int> raised)
+        {
+            SimpleSelectPage page = new SimpleSelectPage();
+            Bind(page, model, "AppName", "Title", "Items", "SelectedIndex");
+            page.Selected += (s, e) => { raised.Add(e.SelectedIndex); model.Selected.Execute(e); };
+            return page;
+        }
+
+        [Fact]
+        public void SimpleSelectPageTappingAStringRaisesSelected()
+        {
+            SimpleSelectModel model = new SimpleSelectModel("5 minutes", "10 minutes", "15 minutes");
+            List<int> raised = new List<int>();
+            SimpleSelectPage page = BindSimpleSelectPage(model, raised);
+            Show(page);
+
+            Tap(Texts(page).Single(t => t.Text == "10 minutes"));
+
+            Assert.Equal(new[] { 1 }, raised);
+            Assert.Equal(1, model.SelectedIndex);
+            Assert.Equal(new[] { 1 }, model.Selections);
+        }
+
+        [Fact]
+        public void SimpleSelectPageSelectionSetInCodeRaisesNothing()
+        {
+            SimpleSelectModel model = new SimpleSelectModel("5 minutes", "10 minutes", "15 minutes");
+            List<int> raised = new List<int>();
+            SimpleSelectPage page = BindSimpleSelectPage(model, raised);
+            Show(page);
+
+            model.Choose(2);
+
+            Assert.Equal(2, List(page).SelectedIndex);
+            Assert.Empty(raised);
+            Assert.Empty(model.Selections);
+        }
+
+        // ---- SimpleMultipleSelectPage ----
+
+        private class MultipleSelectModel : SimpleMultipleSelectPageViewModel
+        {
+            public readonly List<int[]> Changes = new List<int[]>();
+
+            public MultipleSelectModel(params SimpleMultipleSelectPageItemContext[] items)
+            {
+                AppName = "Alarm";
+                Title = "Repeat on";
+                Items = items;
+            }
+
+            protected override void OnSelectionChanged(ICollection<int> selectedIndex)
+            {
+                Changes.Add(selectedIndex.ToArray());
+            }
+        }
+
+        [Fact]
+        public void SimpleMultipleSelectPageTickingAndUntickingRaisesSelectionChanged()
+        {
+            MultipleSelectModel model = new MultipleSelectModel(
+                new SimpleMultipleSelectPageItemContext("Monday"),
+                new SimpleMultipleSelectPageItemContext("Tuesday", true),
+                new SimpleMultipleSelectPageItemContext("Wednesday"));
+            List<int[]> raised = new List<int[]>();
+            SimpleMultipleSelectPage page = new SimpleMultipleSelectPage();
+            Bind(page, model, "AppName", "Title", "Items", "SelectedIndex");
+            page.SelectionChanged += (s, e) => { raised.Add(e.SelectedIndex.ToArray()); model.SelectionChanged.Execute(e); };
+            PhoneApplicationPage owner = Show(page);
+            // The list shows once the page has the phone's orientation; the user holds it sideways.
+            TurnPhone(owner, page, SimpleMultipleSelectPage.PageOrientationProperty, SupportedPageOrientation.Landscape);
+
+            List<CheckBox> boxes = Find<CheckBox>(page);
+            Assert.Equal(new bool?[] { false, true, false }, boxes.Select(b => b.IsChecked));
+            Tap(boxes[2]);
+            Phone.DoEvents();
+            Tap(boxes[1]);
+            Phone.DoEvents();
+
+            Assert.Equal(new[] { new[] { 1, 2 }, new[] { 2 } }, raised);
+            Assert.Equal(raised, model.Changes);
+            Assert.Equal(new[] { 2 }, model.SelectedIndex);
+        }
+
+        [Fact]
+        public void SimpleMultipleSelectPageTickUndoneBeforeItIsReportedRaisesNothing()
+        {
+            MultipleSelectModel model = new MultipleSelectModel(
+                new SimpleMultipleSelectPageItemContext("Monday", true),
+                new SimpleMultipleSelectPageItemContext("Tuesday"));
+            List<int[]> raised = new List<int[]>();
+            SimpleMultipleSelectPage page = new SimpleMultipleSelectPage();
+            Bind(page, model, "Items", "SelectedIndex");
+            page.SelectionChanged += (s, e) => { raised.Add(e.SelectedIndex.ToArray()); model.SelectionChanged.Execute(e); };
+            PhoneApplicationPage owner = Show(page);
+            TurnPhone(owner, page, SimpleMultipleSelectPage.PageOrientationProperty, SupportedPageOrientation.Landscape);
+            CheckBox tuesday = Find<CheckBox>(page)[1];
+
+            Tap(tuesday);
+            Tap(tuesday);
+            Phone.DoEvents();
+
+            Assert.Empty(raised);
+            Assert.Equal(new[] { 0 }, model.SelectedIndex);
+        }
+
+        // ---- DeletePage ----
+
+        private class DeleteModel : DeletePageViewModel
+        {
+            public readonly List<DeleteEventArgs> Edits = new List<DeleteEventArgs>();
+            public readonly List<DeleteEventArgs> Dones = new List<DeleteEventArgs>();
+            public int Cancels;
+
+            public DeleteModel(int count)
+            {
+                AppName = "Notes";
+                Title = "Delete";
+                Items = Enumerable.Range(0, count).Select(i => new DeletePageItemContext("Note " + i)).ToList();
+            }
+
+            protected override void OnEditing(DeleteEventArgs arg)
+            {
+                Edits.Add(arg);
+            }
+
+            protected override void OnDone(DeleteEventArgs arg)
+            {
+                Dones.Add(arg);
+            }
+
+            protected override void OnCanceled()
+            {
+                Cancels++;
+            }
+        }
+
+        private static DeletePage BindDeletePage(DeleteModel model)
+        {
+            DeletePage page = new DeletePage();
+            Bind(page, model, "AppName", "Title", "Items", "DeleteIndex", "IsDoneEnabled");
+            page.Editing += (s, e) => model.Editing.Execute(e);
+            page.Done += (s, e) => model.Done.Execute(e);
+            page.Canceled += (s, e) => model.Canceled.Execute(null);
+            return page;
+        }
+
+        private static Button DoneButton(DeletePage page)
+        {
+            return Find<Button>(page).Single(b => (string)b.Content == "Done");
+        }
+
+        private static Button CancelButton(DeletePage page)
+        {
+            return Find<Button>(page).Single(b => (string)b.Content == "Cancel");
+        }
+
+        [Fact]
+        public void DeletePageTickingRowsRaisesEditingAndEnablesDone()
+        {
+            DeleteModel model = new DeleteModel(4);
+            DeletePage page = BindDeletePage(model);
+            Show(page);
+            Assert.False(DoneButton(page).IsEnabled);
+
+            List<CheckBox> boxes = Find<CheckBox>(page);
+            Tap(boxes[3]);
+            Phone.DoEvents();
+            Tap(boxes[1]);
+            Phone.DoEvents();
+
+            Assert.Equal(new[] { new[] { 3 }, new[] { 1, 3 } }, model.Edits.Select(e => e.DeleteIndex.ToArray()));
+            Assert.All(model.Edits, e => Assert.True(e.IsDeleted));
+            Assert.Equal(new[] { 1, 3 }, model.DeleteIndex);
+            Assert.True(model.IsDoneEnabled);
+            Assert.True(DoneButton(page).IsEnabled);
+        }
+
+        [Fact]
+        public void DeletePageUntickingEveryRowDisablesDoneAgain()
+        {
+            DeleteModel model = new DeleteModel(3);
+            DeletePage page = BindDeletePage(model);
+            Show(page);
+            CheckBox box = Find<CheckBox>(page)[0];
+
+            Tap(box);
+            Phone.DoEvents();
+            Tap(box);
+            Phone.DoEvents();
+
+            DeleteEventArgs last = model.Edits.Last();
+            Assert.False(last.IsDeleted);
+            Assert.Empty(last.DeleteIndex);
+            Assert.Empty(model.DeleteIndex);
+            Assert.False(DoneButton(page).IsEnabled);
+        }
+
+        [Fact]
+        public void DeletePageDoneRaisesDoneWithTheTickedRows()
+        {
+            DeleteModel model = new DeleteModel(5);
+            DeletePage page = BindDeletePage(model);
+            Show(page);
+            List<CheckBox> boxes = Find<CheckBox>(page);
+            Tap(boxes[0]);
+            Tap(boxes[4]);
+            Phone.DoEvents();
+
+            Tap(DoneButton(page));
+
+            DeleteEventArgs done = Assert.Single(model.Dones);
+            Assert.True(done.IsDeleted);
+            Assert.Equal(new[] { 0, 4 }, done.DeleteIndex);
+            Assert.Equal(0, model.Cancels);
+        }
+
+        [Fact]
+        public void DeletePageCancelRaisesCanceled()
+        {
+            DeleteModel model = new DeleteModel(3);
+            DeletePage page = BindDeletePage(model);
+            Show(page);
+            Tap(Find<CheckBox>(page)[1]);
+            Phone.DoEvents();
+
+            Tap(CancelButton(page));
+
+            Assert.Equal(1, model.Cancels);
+            Assert.Empty(model.Dones);
+        }
+
+        // ---- SettingPage ----
+
+        private class SettingModel : SettingPageViewModel
+        {
+            public SettingModel(string appName, string title, ImageSource icon)
+            {
+                AppName = appName;
+                Title = title;
+                AppIcon = icon;
+            }
+        }
+
+        [Fact]
+        public void SettingPageShowsTheViewModelsAppNameTitleAndIcon()
+        {
+            BitmapImage icon = new BitmapImage(new Uri("/Images/AppIcon.png", UriKind.Relative));
+            SettingModel model = new SettingModel("Attentive Phone", "Settings", icon);
+            SettingPage page = new SettingPage();
+            Bind(page, model, "AppName", "Title", "AppIcon");
+            Show(page);
+
+            List<string> texts = Texts(page).Where(t => t.Visibility == Visibility.Visible).Select(t => t.Text).ToList();
+            Assert.Contains("attentive phone", texts);
+            Assert.Contains("SETTINGS", texts);
+            Image shown = Find<Image>(page).Single();
+            Assert.Equal(Visibility.Visible, shown.Visibility);
+            Assert.Same(icon, shown.Source);
+        }
+
+        // ---- page state ----
+
+        /// <summary>The caller's phone page: saves the list's page state when left, restores it when shown again.</summary>
+        private class SelectOwner : PhoneApplicationPage
+        {
+            public readonly SelectModel Model = new SelectModel(20);
+            public readonly SelectPage Page;
+
+            public SelectOwner()
+            {
+                Page = BindSelectPage(Model, new List<int>(), new List<int>());
+                Content = Page;
+            }
+
+            protected override void OnNavigatedTo(NavigationEventArgs e)
+            {
+                Model.RestorePageState();
+            }
+
+            protected override void OnNavigatedFrom(NavigationEventArgs e)
+            {
+                Model.SavePageState();
+            }
+        }
+
+        [Fact]
+        public void SelectPageSelectionAndScrollComeBackAfterTheAppIsAway()
+        {
+            new Application();
+            Lifetime.Launch();
+            PhoneApplicationFrame frame = new PhoneApplicationFrame();
+            SelectOwner first = new SelectOwner();
+            frame.Content = first;
+            Application.Current.RootVisual = frame;
+            Phone.DoEvents();
+            // The user scrolls the list up by a finger's drag, then taps a row.
+            Point start = Middle(Find<Grid>(Rows(first.Page)[5]).Single());
+            TouchScreen.Press(start);
+            TouchScreen.Move(new Point(start.X, start.Y - 200));
+            TouchScreen.Release();
+            double scrolled = List(first.Page).ScrollViewer.VerticalOffset;
+            Assert.True(scrolled > 0);
+            Tap(Rows(first.Page)[7]);
+            Assert.Equal(7, first.Model.SelectedIndex);
+
+            // The app is sent away and its instance dropped; the phone starts it again on the same page.
+            Lifetime.Deactivate();
+            new Application();
+            frame = new PhoneApplicationFrame();
+            SelectOwner second = new SelectOwner();
+            frame.Content = second;
+            Lifetime.Activate();
+            Application.Current.RootVisual = frame;
+            Phone.DoEvents();
+
+            Assert.Equal(7, second.Model.SelectedIndex);
+            Assert.Equal(7, List(second.Page).SelectedIndex);
+            Assert.Equal(scrolled, List(second.Page).ScrollViewer.VerticalOffset);
+            Assert.Empty(second.Model.Selections);
+        }
+
+        // ---- the caller's side ----
+
+        /// <summary>Binds each named property of the page to the view model's property of that name, as the XAML's {Binding Name} does.</summary>
+        private static void Bind(FrameworkElement page, object model, params string[] names)
+        {
+            page.DataContext = model;
+            foreach (string name in names)
+            {
+                DependencyProperty property = (DependencyProperty)page.GetType().GetField(name + "Property").GetValue(null);
+                page.SetBinding(property, new Binding(name));
+            }
+        }
+
+        /// <summary>The page on the caller's phone page, shown by the phone.</summary>
+        private static PhoneApplicationPage Show(UIElement page)
+        {
+            PhoneApplicationPage owner = new PhoneApplicationPage { Content = page };
+            new Application().RootVisual = owner;
+            Phone.DoEvents();
+            return owner;
+        }
+
+        /// <summary>The user turns the phone; the caller hands the page the phone page's orientation.</summary>
+        private static void TurnPhone(PhoneApplicationPage owner, FrameworkElement page, DependencyProperty orientation, SupportedPageOrientation turnedTo)
+        {
+            owner.OrientationChanged += (s, e) => page.SetValue(orientation, e.Orientation);
+            owner.SupportedOrientations = turnedTo;
+            Phone.DoEvents();
+        }
+
+        /// <summary>A finger taps what the screen shows: the element and all that holds it are visible.</summary>
+        private static void Tap(UIElement element)
+        {
+            for (UIElement shown = element; shown != null; shown = ((FrameworkElement)shown).Parent as UIElement)
+            {
+                Assert.Equal(Visibility.Visible, shown.Visibility);
+            }
+            TouchScreen.Tap(element);
+        }
+
+        private static SListBox List(FrameworkElement page)
+        {
+            return Find<SListBox>(page).Single();
+        }
+
+        private static List<ListBoxItem> Rows(FrameworkElement page)
+        {
+            return Find<ListBoxItem>(page);
+        }
+
+        private static List<TextBlock> Texts(FrameworkElement page)
+        {
+            return Find<TextBlock>(page);
+        }
+
+        private static Point Middle(FrameworkElement element)
+        {
+            Point corner = TouchScreen.PositionOf(element);
+            return new Point(corner.X + element.ActualWidth / 2, corner.Y + element.ActualHeight / 2);
+        }
+
+        private static List<T> Find<T>(DependencyObject root) where T : DependencyObject
+        {
+            List<T> found = new List<T>();
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(root); i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(root, i);
+                if (child is T)
+                {
+                    found.Add((T)child);
+                }
+                found.AddRange(Find<T>(child));
+            }
+            return found;
+        }
+    }
+}
