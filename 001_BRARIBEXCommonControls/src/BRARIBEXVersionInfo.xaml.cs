@@ -16,8 +16,8 @@ namespace BRARIBEX.Common.Controls
         /// Used instead of strTechnicalSupportURI whenever SetCustomizeOrientation(true) was
         /// called; the setter never changes it.
         /// </summary>
-        private const String m_strTechnicalSupportURIForCustomize = "/BRARIBEX.VersionInfo;component/PageHTMLContent_Customized.xaml";
-        private String m_strTechnicalSupportURI = "/BRARIBEX.VersionInfo;component/PageHTMLContent.xaml";
+        private const String m_strTechnicalSupportURIForCustomize = "/BRARIBEXCommonControls;component/PageHTMLContent_Customized.xaml";
+        private String m_strTechnicalSupportURI = "/BRARIBEXCommonControls;component/PageHTMLContent.xaml";
         private BRARIBEXLog m_log;
         private int m_nYearFrom = 2009;
         private int m_nYearTo = 2010;

@@ -1,7 +1,8 @@
 // Stand-in for Silverlight's lists: ItemsControl (Items or ItemsSource, following collection
 // changes; one container per item built from ItemTemplate with the item as DataContext), Selector
 // (SelectedIndex/SelectedItem, SelectionChanged only on a change), ListBox and ListBoxItem (a tap
-// selects), and ScrollViewer (VerticalOffset counted in rows inside a list, in pixels elsewhere).
+// selects), and ScrollViewer (VerticalOffset counted in rows inside a list, in pixels elsewhere;
+// its ScrollStates go to Scrolling while a finger drags its content, NotScrolling when it lifts).
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -396,12 +397,47 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty VerticalOffsetProperty =
             DependencyProperty.Register("VerticalOffset", typeof(double), typeof(ScrollViewer), new PropertyMetadata(0.0));
 
+        private readonly VisualStateGroup m_scrollStates = new VisualStateGroup();
+
         public ScrollViewer()
         {
+            m_scrollStates.Name = "ScrollStates";
+            m_scrollStates.States.Add(new VisualState { Name = "Scrolling" });
+            m_scrollStates.States.Add(new VisualState { Name = "NotScrolling" });
         }
 
         /// <summary>The list whose rows this viewer scrolls (offsets in rows), or null (pixels).</summary>
         internal ItemsControl ItemsOwner;
+
+        // The "ScrollStates" group is kept, as on the phone, on the viewer's first child (the root
+        // of its template there, its content here).
+        internal override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.Property == ContentProperty)
+            {
+                FrameworkElement oldRoot = e.OldValue as FrameworkElement;
+                if (oldRoot != null)
+                {
+                    VisualStateManager.GetVisualStateGroups(oldRoot).Remove(m_scrollStates);
+                }
+                FrameworkElement root = e.NewValue as FrameworkElement;
+                if (root != null)
+                {
+                    VisualStateManager.GetVisualStateGroups(root).Add(m_scrollStates);
+                }
+            }
+        }
+
+        /// <summary>A finger starts (Scrolling) or stops (NotScrolling) moving the content.</summary>
+        internal void GoToScrollState(bool scrolling)
+        {
+            FrameworkElement root = Content as FrameworkElement;
+            if (root != null)
+            {
+                m_scrollStates.GoTo(root, (VisualState)m_scrollStates.States[scrolling ? 0 : 1]);
+            }
+        }
 
         /// <summary>How far the content is scrolled: rows of the list, or pixels.</summary>
         public double VerticalOffset

@@ -24,6 +24,7 @@ namespace WindowsPhone.StandIn
         private static bool s_down;
         private static List<UIElement> s_tapped;
         private static List<UIElement> s_entered = new List<UIElement>();
+        private static ScrollViewer s_scrolled;
 
         /// <summary>The top-left corner of the element on the screen (the shown tree's coordinates).</summary>
         public static Point PositionOf(UIElement element)
@@ -105,6 +106,8 @@ namespace WindowsPhone.StandIn
                 if (!delta.Handled && viewer != null && s_captured == null && dy != 0 && viewer.ScrollableHeight > 0)
                 {
                     // A finger moving over a list (or another scroll viewer) scrolls it.
+                    s_scrolled = viewer;
+                    viewer.GoToScrollState(true);
                     Layout.ScrollByPixels(viewer, -dy);
                     delta.Handled = true;
                 }
@@ -128,6 +131,13 @@ namespace WindowsPhone.StandIn
             s_captured = null;
             s_pressed = null;
             UpdateEntered(new List<UIElement>(), point);
+            ScrollViewer scrolled = s_scrolled;
+            s_scrolled = null;
+            if (scrolled != null)
+            {
+                // No inertia here: the content is at rest once the finger lifts.
+                scrolled.GoToScrollState(false);
+            }
         }
 
         /// <summary>
