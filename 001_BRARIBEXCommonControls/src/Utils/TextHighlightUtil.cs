@@ -75,11 +75,11 @@ namespace BRARIBEX.Common.Controls.Utils
 
         public static void ClearTextHighlight(TextBlock txtBlock)
         {
-            // Text is read after the clear, so it is empty here and the block ends up with an
-            // empty run.
+            // Text is copied before the clear, because clearing the inlines empties it.
+            string targetTxt = txtBlock.Text;
             txtBlock.Inlines.Clear();
             Run run = new Run();
-            run.Text = txtBlock.Text;
+            run.Text = targetTxt;
             txtBlock.Inlines.Add(run);
         }
     }

@@ -356,7 +356,8 @@ namespace System.Windows.Controls
         internal bool IsSelected { get; set; }
 
         // A press followed by a release over the item (both not handled by an element inside it)
-        // selects it, as a tap does.
+        // selects it, as a tap does: once the release has gone up the tree, which it leaves
+        // unhandled.
         internal override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             if (!e.Handled && IsEnabled)
@@ -372,13 +373,11 @@ namespace System.Windows.Controls
             m_pressed = false;
             if (!e.Handled && pressed && IsEnabled && WindowsPhone.StandIn.TouchScreen.IsOver(this, e.GetPosition(null)))
             {
-                e.Handled = true;
                 ListBox owner = Layout.OwnerOfContainer(this) as ListBox;
                 if (owner != null)
                 {
-                    owner.NotifyItemTapped(this);
+                    WindowsPhone.StandIn.TouchScreen.AfterRelease(() => owner.NotifyItemTapped(this));
                 }
-                return;
             }
             base.OnMouseLeftButtonUp(e);
         }

@@ -24,6 +24,7 @@ namespace WindowsPhone.StandIn
         private static bool s_down;
         private static List<UIElement> s_tapped;
         private static List<UIElement> s_entered = new List<UIElement>();
+        private static List<Action> s_afterRelease = new List<Action>();
 
         /// <summary>The top-left corner of the element on the screen (the shown tree's coordinates).</summary>
         public static Point PositionOf(UIElement element)
@@ -128,6 +129,18 @@ namespace WindowsPhone.StandIn
             s_captured = null;
             s_pressed = null;
             UpdateEntered(new List<UIElement>(), point);
+            List<Action> taps = s_afterRelease;
+            s_afterRelease = new List<Action>();
+            foreach (Action tap in taps)
+            {
+                tap();
+            }
+        }
+
+        /// <summary>What a tap does once its release has been raised (a list item's selection).</summary>
+        internal static void AfterRelease(Action action)
+        {
+            s_afterRelease.Add(action);
         }
 
         /// <summary>
