@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Data;
 using System.Windows.Media;
 using BRARIBEX.Common.Controls;
 using Microsoft.Phone.Controls;
@@ -22,8 +21,7 @@ namespace AttentivePhone.Tests
     {
         public AboutConsentTests()
         {
-            Phone.Reset();
-            Phone.DoEvents();
+            TestTree.Launch();
         }
 
         // ---- ConsentPage ----
@@ -52,11 +50,11 @@ namespace AttentivePhone.Tests
         private static ConsentPage ShowConsentPage(ConsentModel model, List<string> raised)
         {
             ConsentPage page = new ConsentPage();
-            Bind(page, model, "ConsentTitle", "APConsentContent", "ConsentContent", "ConsentLink");
+            TestTree.Bind(page, model, "ConsentTitle", "APConsentContent", "ConsentContent", "ConsentLink");
             page.Allowed += (s, e) => { raised.Add("Allowed"); model.Allowed.Execute(null); };
             page.Canceled += (s, e) => { raised.Add("Canceled"); model.Canceled.Execute(null); };
             page.LinkClicked += (s, e) => { raised.Add("LinkClicked"); model.LinkClicked.Execute(null); };
-            Show(page);
+            TestTree.Show(page);
             return page;
         }
 
@@ -84,9 +82,9 @@ namespace AttentivePhone.Tests
             List<string> raised = new List<string>();
             ConsentPage page = ShowConsentPage(model, raised);
 
-            Tap(Find<Button>(page).Single(b => (string)b.Content == "Allow"));
-            Tap(Find<Button>(page).Single(b => (string)b.Content == "Cancel"));
-            Tap(Find<TextBlock>(page).Single(t => t.Text == "Privacy statement"));
+            TestTree.Tap(TestTree.Find<Button>(page).Single(b => (string)b.Content == "Allow"));
+            TestTree.Tap(TestTree.Find<Button>(page).Single(b => (string)b.Content == "Cancel"));
+            TestTree.Tap(TestTree.Find<TextBlock>(page).Single(t => t.Text == "Privacy statement"));
 
             Assert.Equal(new[] { "Allowed", "Canceled", "LinkClicked" }, raised);
             Assert.Equal(new[] { "Allowed", "Canceled", "LinkClicked" }, model.Calls);
@@ -102,8 +100,6 @@ namespace AttentivePhone.Tests
             info.SetVersion(1, 3);
             info.SetBuildNumber("42");
             info.SetCopyRight(2010, 2011);
-            new Application();
-            Lifetime.Launch();
             frame.Content = new PhoneApplicationPage { Content = info };
             Application.Current.RootVisual = frame;
             // The phone shows the app's page again (as when the app comes back to it), which gives
@@ -122,7 +118,7 @@ namespace AttentivePhone.Tests
             info.Show();
 
             Assert.Equal(new[] { "All rights reserved.", "Copyright 2010 - 2011", "Version 1.3 (Build 42)", "Attentive" }, ShownTexts(info));
-            Assert.Equal("Technical support", Find<HyperlinkButton>(info).Single().Content);
+            Assert.Equal("Technical support", TestTree.Find<HyperlinkButton>(info).Single().Content);
         }
 
         /// <summary>
@@ -138,7 +134,7 @@ namespace AttentivePhone.Tests
                 ProgressBar bar = (ProgressBar)opened.FindName("progressBar");
                 browser.Navigating += (s2, e2) => loading.Add("bar " + bar.Visibility + ", browser " + browser.Visibility);
             };
-            Tap(Find<HyperlinkButton>(info).Single(b => (string)b.Content == "Technical support"));
+            TestTree.Tap(TestTree.Find<HyperlinkButton>(info).Single(b => (string)b.Content == "Technical support"));
             Phone.DoEvents();
             return (PhoneApplicationPage)frame.Content;
         }
@@ -200,7 +196,7 @@ namespace AttentivePhone.Tests
         public void ShadowTextBlockTextAndFontReachTheTextAndItsShadow()
         {
             ShadowTextBlock text = new ShadowTextBlock();
-            Show(text);
+            TestTree.Show(text);
 
             text.Text = "Quiet ring";
             text.FontFamily = new FontFamily("Segoe WP Semibold");
@@ -211,7 +207,7 @@ namespace AttentivePhone.Tests
             text.ShadowColor = Gray;
             text.ShadowOffset = 2;
 
-            List<TextBlock> blocks = Find<TextBlock>(text);
+            List<TextBlock> blocks = TestTree.Find<TextBlock>(text);
             Assert.Equal(2, blocks.Count);
             foreach (TextBlock block in blocks)
             {
@@ -235,7 +231,7 @@ namespace AttentivePhone.Tests
         {
             ObservableCollection<TextBlock> rows = new ObservableCollection<TextBlock>(Enumerable.Range(0, 20).Select(Row));
             ListBox list = new ListBox { Height = 300, ItemsSource = rows };
-            Show(list);
+            TestTree.Show(list);
             SmoothListBoxWrapper<TextBlock> wrapper = new SmoothListBoxWrapper<TextBlock>();
             wrapper.Init(list);
             int flushed = 0;
@@ -266,64 +262,12 @@ namespace AttentivePhone.Tests
             return new TextBlock { Text = "row " + i, Height = 72 };
         }
 
-        // ---- the caller's side ----
-
-        /// <summary>Binds each named property of the page to the view model's property of that name, as the XAML's {Binding Name} does.</summary>
-        private static void Bind(FrameworkElement page, object model, params string[] names)
-        {
-            page.DataContext = model;
-            foreach (string name in names)
-            {
-                DependencyProperty property = (DependencyProperty)page.GetType().GetField(name + "Property").GetValue(null);
-                page.SetBinding(property, new Binding(name));
-            }
-        }
-
-        /// <summary>The element on the caller's phone page, shown by the phone.</summary>
-        private static void Show(UIElement element)
-        {
-            new Application().RootVisual = new PhoneApplicationPage { Content = element };
-            Phone.DoEvents();
-        }
-
-        /// <summary>A finger taps what the screen shows: the element and all that holds it are visible.</summary>
-        private static void Tap(UIElement element)
-        {
-            Assert.True(IsShown(element));
-            TouchScreen.Tap(element);
-        }
-
-        private static bool IsShown(UIElement element)
-        {
-            for (UIElement shown = element; shown != null; shown = ((FrameworkElement)shown).Parent as UIElement)
-            {
-                if (shown.Visibility != Visibility.Visible)
-                {
-                    return false;
-                }
-            }
-            return true;
-        }
+        // ---- the screen ----
 
         /// <summary>The texts the screen shows under the element, top of the markup first.</summary>
         private static List<string> ShownTexts(UIElement root)
         {
-            return Find<TextBlock>(root).Where(t => IsShown(t) && !string.IsNullOrEmpty(t.Text)).Select(t => t.Text).ToList();
-        }
-
-        private static List<T> Find<T>(DependencyObject root) where T : DependencyObject
-        {
-            List<T> found = new List<T>();
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(root); i++)
-            {
-                DependencyObject child = VisualTreeHelper.GetChild(root, i);
-                if (child is T)
-                {
-                    found.Add((T)child);
-                }
-                found.AddRange(Find<T>(child));
-            }
-            return found;
+            return TestTree.Find<TextBlock>(root).Where(t => TestTree.IsShown(t) && !string.IsNullOrEmpty(t.Text)).Select(t => t.Text).ToList();
         }
     }
 

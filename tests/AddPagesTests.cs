@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Data;
-using System.Windows.Media;
 using BRARIBEX.Common.Controls;
 using WindowsPhone.StandIn;
 using Xunit;
@@ -23,9 +21,7 @@ namespace AttentivePhone.Tests
 
         public AddPagesTests()
         {
-            new Application();
-            Lifetime.Launch();
-            Phone.DoEvents();
+            TestTree.Launch();
         }
 
         // ---- AddPage ----
@@ -88,13 +84,13 @@ namespace AttentivePhone.Tests
             AddPage page = ShowAddPage(vm);
 
             vm.Items = Results(20);
-            Assert.Equal(8, Find<ListBoxItem>(page).Count);
+            Assert.Equal(8, TestTree.Find<ListBoxItem>(page).Count);
 
             Phone.AdvanceClock(TimeSpan.FromMilliseconds(299));
-            Assert.Equal(8, Find<ListBoxItem>(page).Count);
+            Assert.Equal(8, TestTree.Find<ListBoxItem>(page).Count);
 
             Phone.AdvanceClock(TimeSpan.FromMilliseconds(1));
-            Assert.Equal(20, Find<ListBoxItem>(page).Count);
+            Assert.Equal(20, TestTree.Find<ListBoxItem>(page).Count);
         }
 
         // ---- AddSelectPage ----
@@ -107,14 +103,14 @@ namespace AttentivePhone.Tests
             vm.Load(true, false, false);
             Phone.DoEvents();
 
-            TouchScreen.Tap(Find<CheckBox>(page)[2]);
+            TouchScreen.Tap(TestTree.Find<CheckBox>(page)[2]);
             Phone.DoEvents();
             Assert.Equal(new[] { "SelectionChanged 0,2" }, events);
             Assert.Equal(new[] { 0, 2 }, vm.SelectedIndex);
 
             // Ticked and unticked again before the page looks: the same as SelectedIndex, no event.
-            TouchScreen.Tap(Find<CheckBox>(page)[1]);
-            TouchScreen.Tap(Find<CheckBox>(page)[1]);
+            TouchScreen.Tap(TestTree.Find<CheckBox>(page)[1]);
+            TouchScreen.Tap(TestTree.Find<CheckBox>(page)[1]);
             Phone.DoEvents();
             Assert.Equal(new[] { "SelectionChanged 0,2" }, events);
         }
@@ -141,7 +137,7 @@ namespace AttentivePhone.Tests
             AddSelectPage page = ShowAddSelectPage(vm);
             vm.Load(false, false, false);
             Type(page, "ab");
-            TouchScreen.Tap(Find<CheckBox>(page)[1]);
+            TouchScreen.Tap(TestTree.Find<CheckBox>(page)[1]);
             Phone.DoEvents();
 
             // The owner navigates away; the app is ended, then started again on the owner page.
@@ -156,7 +152,7 @@ namespace AttentivePhone.Tests
 
             Assert.Equal("ab", EditBox(page2).Text);
             Assert.Equal(new[] { 1 }, vm2.SelectedIndex);
-            Assert.Equal(new bool?[] { false, true, false }, Find<CheckBox>(page2).Select(b => b.IsChecked));
+            Assert.Equal(new bool?[] { false, true, false }, TestTree.Find<CheckBox>(page2).Select(b => b.IsChecked));
             Assert.Empty(events);
         }
 
@@ -168,11 +164,11 @@ namespace AttentivePhone.Tests
             Type(page, "ab");
             vm.Items = Results(20);
             Phone.AdvanceClock(TimeSpan.FromMilliseconds(300));
-            Point list = TouchScreen.PositionOf(Find<SListBox>(page).Single());
+            Point list = TouchScreen.PositionOf(TestTree.Find<SListBox>(page).Single());
             TouchScreen.Press(new Point(list.X + 240, list.Y + 300));
             TouchScreen.Move(new Point(list.X + 240, list.Y + 300 - 3 * 72));
             TouchScreen.Release();
-            Assert.Equal(3.0, Find<SListBox>(page).Single().ScrollViewer.VerticalOffset);
+            Assert.Equal(3.0, TestTree.Find<SListBox>(page).Single().ScrollViewer.VerticalOffset);
 
             Assert.True(vm.SavePageState());
             events.Clear();
@@ -181,13 +177,12 @@ namespace AttentivePhone.Tests
             Assert.True(vm2.RestorePageState());
             Bind(page2, vm2);
             vm2.Items = Results(20);
-            Application.Current.RootVisual = page2;
-            Phone.DoEvents();
+            TestTree.Show(page2);
 
             Assert.Equal("ab", EditBox(page2).Text);
             // The restored list comes whole at once, so the saved offset lands on its row.
-            Assert.Equal(20, Find<ListBoxItem>(page2).Count);
-            Assert.Equal(3.0, Find<SListBox>(page2).Single().ScrollViewer.VerticalOffset);
+            Assert.Equal(20, TestTree.Find<ListBoxItem>(page2).Count);
+            Assert.Equal(3.0, TestTree.Find<SListBox>(page2).Single().ScrollViewer.VerticalOffset);
             Assert.Empty(events);
         }
 
@@ -219,7 +214,7 @@ namespace AttentivePhone.Tests
             Type(page, "a");
             Phone.AdvanceClock(TimeSpan.FromMilliseconds(300));
 
-            Assert.Equal(8, Find<ListBoxItem>(page).Count);
+            Assert.Equal(8, TestTree.Find<ListBoxItem>(page).Count);
         }
 
         [Fact]
@@ -231,7 +226,7 @@ namespace AttentivePhone.Tests
 
             vm.Items = Results(20);
 
-            Assert.Equal(9, Find<ListBoxItem>(page).Count);
+            Assert.Equal(9, TestTree.Find<ListBoxItem>(page).Count);
         }
 
         // ---- the caller: view models, binding, the shown page ----
@@ -287,15 +282,13 @@ namespace AttentivePhone.Tests
         {
             AddPage page = new AddPage();
             Bind(page, vm);
-            Application.Current.RootVisual = page;
-            Phone.DoEvents();
+            TestTree.Show(page);
             return page;
         }
 
         private void Bind(AddPage page, SearchViewModel vm)
         {
-            page.DataContext = vm;
-            page.SetBinding(AddPage.ItemsProperty, new Binding("Items"));
+            TestTree.Bind(page, vm, "Items");
             page.ItemSelected += (s, e) => events.Add("ItemSelected " + e.SelectedIndex);
             page.KeyWordChanged += (s, e) => events.Add("KeyWordChanged " + e.KeyWord);
             page.EnterKeyPressed += (s, e) => events.Add("EnterKeyPressed " + e.KeyWord);
@@ -312,15 +305,12 @@ namespace AttentivePhone.Tests
         private void Show(AddSelectPage page, PickViewModel vm)
         {
             vm.Events = events;
-            page.DataContext = vm;
-            page.SetBinding(AddSelectPage.ItemsProperty, new Binding("Items"));
-            page.SetBinding(AddSelectPage.SelectedIndexProperty, new Binding("SelectedIndex"));
+            TestTree.Bind(page, vm, "Items", "SelectedIndex");
             page.SelectionChanged += (s, e) => vm.SelectionChanged.Execute(e);
             page.KeyWordChanged += (s, e) => vm.KeyWordChanged.Execute(e);
             page.EnterKeyPressed += (s, e) => vm.EnterKeyPressed.Execute(e);
             page.SearchTriggered += (s, e) => vm.SearchTriggered.Execute(e);
-            Application.Current.RootVisual = page;
-            Phone.DoEvents();
+            TestTree.Show(page);
         }
 
         private static List<AddPageItemContext> Results(int count)
@@ -339,33 +329,17 @@ namespace AttentivePhone.Tests
 
         private static CompCtrlEditBox EditBox(UserControl page)
         {
-            return Find<CompCtrlEditBox>(page).Single();
+            return TestTree.Find<CompCtrlEditBox>(page).Single();
         }
 
         private static Image EditButton(UserControl page)
         {
-            return Find<Image>(EditBox(page)).Single();
+            return TestTree.Find<Image>(EditBox(page)).Single();
         }
 
         private static TextBlock Row(UserControl page, string text)
         {
-            return Find<ListBoxItem>(page).SelectMany(Find<TextBlock>).Single(t => t.Text == text);
-        }
-
-        private static List<T> Find<T>(DependencyObject root) where T : DependencyObject
-        {
-            List<T> found = new List<T>();
-            int count = VisualTreeHelper.GetChildrenCount(root);
-            for (int i = 0; i < count; i++)
-            {
-                DependencyObject child = VisualTreeHelper.GetChild(root, i);
-                if (child is T)
-                {
-                    found.Add((T)child);
-                }
-                found.AddRange(Find<T>(child));
-            }
-            return found;
+            return TestTree.Find<ListBoxItem>(page).SelectMany(TestTree.Find<TextBlock>).Single(t => t.Text == text);
         }
     }
 }

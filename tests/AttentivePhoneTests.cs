@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 using System.Xml.Linq;
 using BRARIBEX.Common.Controls;
 using BRARIBEX.Shell.Registry;
@@ -173,7 +172,7 @@ namespace AttentivePhone.Tests
                 CultureInfo.CurrentUICulture = culture;
             }
 
-            List<CompCtrlCheckBox> items = Find<CompCtrlCheckBox>(m_app.RootVisual);
+            List<CompCtrlCheckBox> items = TestTree.Find<CompCtrlCheckBox>(m_app.RootVisual);
             Assert.Equal(new double[] { 98, 98, 123, 123 }, items.Select(i => i.Height));
             Assert.Equal(new double[] { 65, 65, 65, 75 }, items.Select(i => i.CustomSubTextHeight));
         }
@@ -248,7 +247,7 @@ namespace AttentivePhone.Tests
 
         private List<CheckBox> CheckBoxes()
         {
-            return Find<CheckBox>(m_app.RootVisual);
+            return TestTree.Find<CheckBox>(m_app.RootVisual);
         }
 
         private static string Label(CheckBox box)
@@ -258,23 +257,7 @@ namespace AttentivePhone.Tests
 
         private List<string> ScreenTexts()
         {
-            return Find<TextBlock>(m_app.RootVisual).Select(t => t.Text).ToList();
-        }
-
-        private static List<T> Find<T>(DependencyObject root) where T : DependencyObject
-        {
-            List<T> found = new List<T>();
-            int count = VisualTreeHelper.GetChildrenCount(root);
-            for (int i = 0; i < count; i++)
-            {
-                DependencyObject child = VisualTreeHelper.GetChild(root, i);
-                if (child is T)
-                {
-                    found.Add((T)child);
-                }
-                found.AddRange(Find<T>(child));
-            }
-            return found;
+            return TestTree.Find<TextBlock>(m_app.RootVisual).Select(t => t.Text).ToList();
         }
 
         // ---- the registry, as a library caller reads and writes it ----

@@ -26,9 +26,7 @@ namespace AttentivePhone.Tests
 
         public CompoundControlsTests()
         {
-            Phone.Reset();
-            new Application();
-            Lifetime.Launch();
+            TestTree.Launch();
         }
 
         // ---- check boxes, delete box, radio buttons, toggle switch ----
@@ -154,7 +152,7 @@ namespace AttentivePhone.Tests
                 list = listBox;
             }
             Show(list);
-            ListBox items = Find<ListBox>(list).Single();
+            ListBox items = TestTree.Find<ListBox>(list).Single();
             TextBlock choice = (TextBlock)list.FindName("textBlock1");
 
             // Closed, the box is one row high; a tap on it opens the list to all three rows.
@@ -162,7 +160,7 @@ namespace AttentivePhone.Tests
             Phone.DoEvents();
             Assert.Equal(3 * 42 - 38, items.Height);
 
-            TouchScreen.Tap(Find<ListBoxItem>(items).Single(i => (string)i.Content == "Green"));
+            TouchScreen.Tap(TestTree.Find<ListBoxItem>(items).Single(i => (string)i.Content == "Green"));
             Phone.DoEvents();
 
             Assert.Equal(42, items.Height);
@@ -177,7 +175,7 @@ namespace AttentivePhone.Tests
             CompCtrlEditBox edit = new CompCtrlEditBox { Hint = "Search" };
             Button elsewhere = new Button();
             Show(edit, elsewhere);
-            TextBox hint = Find<TextBox>(edit).Single(t => t != edit.EditBox);
+            TextBox hint = TestTree.Find<TextBox>(edit).Single(t => t != edit.EditBox);
             Assert.Equal(Visibility.Visible, hint.Visibility);
 
             // A tap on the hint puts the caret into the edit box.
@@ -217,7 +215,7 @@ namespace AttentivePhone.Tests
             Show(edit);
             TouchScreen.Tap(edit.EditBox);
 
-            TouchScreen.Tap(Find<Image>(edit).Single());
+            TouchScreen.Tap(TestTree.Find<Image>(edit).Single());
 
             Assert.Equal(new[] { "Click" }, events);
             TouchScreen.TypeText("a");
@@ -232,7 +230,7 @@ namespace AttentivePhone.Tests
             edit.IsButtonEnabled = false;
             Show(edit);
 
-            TouchScreen.Tap(Find<Image>(edit).Single());
+            TouchScreen.Tap(TestTree.Find<Image>(edit).Single());
 
             Assert.Empty(events);
         }
@@ -244,7 +242,7 @@ namespace AttentivePhone.Tests
             password.PasswordChanged += (s, e) => events.Add("PasswordChanged " + password.Password);
             Show(password);
 
-            TouchScreen.Tap(Find<PasswordBox>(password).Single());
+            TouchScreen.Tap(TestTree.Find<PasswordBox>(password).Single());
             TouchScreen.TypeText("pw");
 
             Assert.Equal(new[] { "PasswordChanged p", "PasswordChanged pw" }, events);
@@ -272,7 +270,7 @@ namespace AttentivePhone.Tests
 
             text.TextHighlight = new HighlightRegion(3, 4);
 
-            TextBlock line = Find<TextBlock>(text).Single(t => t.Text == "Main Street");
+            TextBlock line = TestTree.Find<TextBlock>(text).Single(t => t.Text == "Main Street");
             Run[] runs = line.Inlines.Cast<Run>().ToArray();
             Assert.Equal(new[] { "Mai", "n St", "reet" }, runs.Select(r => r.Text));
             Brush accent = (Brush)Application.Current.Resources["PhoneAccentBrush"];
@@ -287,7 +285,7 @@ namespace AttentivePhone.Tests
 
             text.TextHighlight = null;
 
-            Run run = Assert.Single(Find<TextBlock>(text).Single(t => t.Inlines.Count > 0).Inlines.Cast<Run>());
+            Run run = Assert.Single(TestTree.Find<TextBlock>(text).Single(t => t.Inlines.Count > 0).Inlines.Cast<Run>());
             Assert.Equal("Main Street", run.Text);
             Assert.Null(run.Foreground);
         }
@@ -429,8 +427,7 @@ namespace AttentivePhone.Tests
             {
                 screen.Children.Add(control);
             }
-            Application.Current.RootVisual = screen;
-            Phone.DoEvents();
+            TestTree.Show(screen);
         }
 
         /// <summary>The texts the control shows: its visible, non-empty text blocks.</summary>
@@ -457,22 +454,6 @@ namespace AttentivePhone.Tests
                 shown.AddRange(Shown<T>(child));
             }
             return shown;
-        }
-
-        private static List<T> Find<T>(DependencyObject root) where T : DependencyObject
-        {
-            List<T> found = new List<T>();
-            int count = VisualTreeHelper.GetChildrenCount(root);
-            for (int i = 0; i < count; i++)
-            {
-                DependencyObject child = VisualTreeHelper.GetChild(root, i);
-                if (child is T)
-                {
-                    found.Add((T)child);
-                }
-                found.AddRange(Find<T>(child));
-            }
-            return found;
         }
     }
 }

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Data;
-using System.Windows.Media;
 using BRARIBEX.Common.Controls;
 using WindowsPhone.StandIn;
 using Xunit;
@@ -29,9 +26,7 @@ namespace AttentivePhone.Tests
         /// <summary>A freshly launched app: no page state kept.</summary>
         public RearrangePagesTests()
         {
-            Phone.Reset();
-            new Application();
-            Lifetime.Launch();
+            TestTree.Launch();
         }
 
         [Fact]
@@ -83,8 +78,8 @@ namespace AttentivePhone.Tests
             Assert.Equal(new[] { "A", "D", "B", "C" }, RowTexts(page));
             Assert.True(model.IsDoneEnabled);
 
-            Tap(Descendants<CheckBox>(page.FindName("lbx_rearrange") as UIElement).ElementAt(1));
-            Tap(Descendants<CheckBox>(page.FindName("lbx_rearrange") as UIElement).ElementAt(3));
+            TestTree.Tap(TestTree.Find<CheckBox>(page.FindName("lbx_rearrange") as UIElement)[1]);
+            TestTree.Tap(TestTree.Find<CheckBox>(page.FindName("lbx_rearrange") as UIElement)[3]);
             Phone.DoEvents();
 
             edit = model.Edits.Last();
@@ -100,11 +95,11 @@ namespace AttentivePhone.Tests
         {
             RearrangeDeleteModel model = new RearrangeDeleteModel("A", "B", "C", "D");
             RearrangeDeletePage page = new RearrangeDeletePage();
-            Bind(page, model, "AppName", "Title", "Items", "RearrangeIndex", "DeleteIndex", "IsDoneEnabled");
+            TestTree.Bind(page, model, "AppName", "Title", "Items", "RearrangeIndex", "DeleteIndex", "IsDoneEnabled");
             page.Editing += (s, e) => model.Editing.Execute(e);
             page.Done += (s, e) => model.Done.Execute(e);
             page.Canceled += (s, e) => model.Canceled.Execute(null);
-            Application.Current.RootVisual = page;
+            TestTree.Show(page);
 
             Drag(GRIP_X, 0, 2);
 
@@ -114,7 +109,7 @@ namespace AttentivePhone.Tests
             Assert.False(edit.IsDeleted);
             Assert.Equal(new[] { "B", "C", "A", "D" }, RowTexts(page));
 
-            Tap(Descendants<CheckBox>(page.FindName("lbx_rearrange") as UIElement).ElementAt(2));
+            TestTree.Tap(TestTree.Find<CheckBox>(page.FindName("lbx_rearrange") as UIElement)[2]);
             Phone.DoEvents();
 
             edit = model.Edits.Last();
@@ -142,9 +137,9 @@ namespace AttentivePhone.Tests
             RearrangePage page = new RearrangePage();
             RearrangeModel returned = new RearrangeModel("A", "B", "C");
             Assert.True(returned.RestorePageState());
-            Bind(page, returned, "AppName", "Title", "Items", "RearrangeIndex", "IsDoneEnabled");
+            TestTree.Bind(page, returned, "AppName", "Title", "Items", "RearrangeIndex", "IsDoneEnabled");
             page.Done += (s, e) => returned.Done.Execute(e);
-            Application.Current.RootVisual = page;
+            TestTree.Show(page);
 
             Assert.Equal(new[] { "B", "C", "A" }, RowTexts(page));
             Assert.True(returned.IsDoneEnabled);
@@ -215,7 +210,7 @@ namespace AttentivePhone.Tests
             RearrangeSelectModel model = new RearrangeSelectModel("0", "1", "2", "3", "4", "5", "6", "7", "8", "9");
             RearrangeSelectPage page = ShowRearrangeSelectPage(model);
             Drag(GRIP_X, 0, 1);
-            Tap(Descendants<CheckBox>(page.FindName("lbx_rearrange") as UIElement).ElementAt(1));
+            TestTree.Tap(TestTree.Find<CheckBox>(page.FindName("lbx_rearrange") as UIElement)[1]);
             Phone.DoEvents();
             ScrollList(2);
 
@@ -223,12 +218,12 @@ namespace AttentivePhone.Tests
             RearrangeSelectPage returnedPage = new RearrangeSelectPage();
             RearrangeSelectModel returned = new RearrangeSelectModel("0", "1", "2", "3", "4", "5", "6", "7", "8", "9");
             Assert.True(returned.RestorePageState());
-            Bind(returnedPage, returned, "AppName", "Title", "Items", "RearrangeIndex", "SelectIndex", "IsDoneEnabled");
-            Application.Current.RootVisual = returnedPage;
+            TestTree.Bind(returnedPage, returned, "AppName", "Title", "Items", "RearrangeIndex", "SelectIndex", "IsDoneEnabled");
+            TestTree.Show(returnedPage);
 
             Assert.Equal(new[] { "1", "0", "2" }, RowTexts(returnedPage).Take(3));
             Assert.Equal(new bool?[] { false, true, false },
-                Descendants<CheckBox>(returnedPage.FindName("lbx_rearrange") as UIElement).Take(3).Select(box => box.IsChecked));
+                TestTree.Find<CheckBox>(returnedPage.FindName("lbx_rearrange") as UIElement).Take(3).Select(box => box.IsChecked));
             Assert.Equal(new[] { 1, 0, 2, 3, 4, 5, 6, 7, 8, 9 }, returned.RearrangeIndex);
             Assert.Equal(new[] { 1 }, returned.SelectIndex);
             Assert.Equal(2.0, ((SListBox)returnedPage.FindName("lbx_rearrange")).ScrollViewer.VerticalOffset);
@@ -237,22 +232,22 @@ namespace AttentivePhone.Tests
         private static RearrangePage ShowRearrangePage(RearrangeModel model)
         {
             RearrangePage page = new RearrangePage();
-            Bind(page, model, "AppName", "Title", "Items", "RearrangeIndex", "IsDoneEnabled");
+            TestTree.Bind(page, model, "AppName", "Title", "Items", "RearrangeIndex", "IsDoneEnabled");
             page.Editing += (s, e) => model.Editing.Execute(e);
             page.Done += (s, e) => model.Done.Execute(e);
             page.Canceled += (s, e) => model.Canceled.Execute(null);
-            Application.Current.RootVisual = page;
+            TestTree.Show(page);
             return page;
         }
 
         private static RearrangeSelectPage ShowRearrangeSelectPage(RearrangeSelectModel model)
         {
             RearrangeSelectPage page = new RearrangeSelectPage();
-            Bind(page, model, "AppName", "Title", "Items", "RearrangeIndex", "SelectIndex", "IsDoneEnabled");
+            TestTree.Bind(page, model, "AppName", "Title", "Items", "RearrangeIndex", "SelectIndex", "IsDoneEnabled");
             page.Editing += (s, e) => model.Editing.Execute(e);
             page.Done += (s, e) => model.Done.Execute(e);
             page.Canceled += (s, e) => model.Canceled.Execute(null);
-            Application.Current.RootVisual = page;
+            TestTree.Show(page);
             return page;
         }
 
@@ -262,17 +257,6 @@ namespace AttentivePhone.Tests
             TouchScreen.Press(new Point(200, LIST_TOP + 5 * ROW + ROW / 2));
             TouchScreen.Move(new Point(200, LIST_TOP + (5 - rows) * ROW + ROW / 2));
             TouchScreen.Release();
-        }
-
-        /// <summary>Binds each named dependency property of the page to the view model's property of that name.</summary>
-        private static void Bind(FrameworkElement page, object model, params string[] names)
-        {
-            page.DataContext = model;
-            foreach (string name in names)
-            {
-                FieldInfo field = page.GetType().GetField(name + "Property", BindingFlags.Public | BindingFlags.Static);
-                page.SetBinding((DependencyProperty)field.GetValue(null), new Binding(name));
-            }
         }
 
         /// <summary>A finger presses a row, moves over another row's place, rests there a tick and lifts.</summary>
@@ -292,33 +276,12 @@ namespace AttentivePhone.Tests
             Phone.DoEvents();
         }
 
-        private static void Tap(UIElement element)
-        {
-            TouchScreen.Tap(element);
-        }
-
         /// <summary>The texts shown in the list's rows, top to bottom.</summary>
         private static string[] RowTexts(FrameworkElement page)
         {
-            return Descendants<ListBoxItem>(page)
-                .Select(row => Descendants<TextBlock>(row).First().Text)
+            return TestTree.Find<ListBoxItem>(page)
+                .Select(row => TestTree.Find<TextBlock>(row).First().Text)
                 .ToArray();
-        }
-
-        private static IEnumerable<T> Descendants<T>(DependencyObject element) where T : DependencyObject
-        {
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
-            {
-                DependencyObject child = VisualTreeHelper.GetChild(element, i);
-                if (child is T)
-                {
-                    yield return (T)child;
-                }
-                foreach (T descendant in Descendants<T>(child))
-                {
-                    yield return descendant;
-                }
-            }
         }
 
         private sealed class RearrangeModel : RearrangePageViewModel

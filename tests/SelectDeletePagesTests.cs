@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
@@ -24,8 +23,7 @@ namespace AttentivePhone.Tests
     {
         public SelectDeletePagesTests()
         {
-            Phone.Reset();
-            Phone.DoEvents();
+            TestTree.Launch();
         }
 
         // ---- SelectPage ----
@@ -61,7 +59,7 @@ namespace AttentivePhone.Tests
         private static SelectPage BindSelectPage(SelectModel model, List<int> raised, List<int> iconRaised)
         {
             SelectPage page = new SelectPage();
-            Bind(page, model, "AppName", "Title", "Items", "SelectedIndex");
+            TestTree.Bind(page, model, "AppName", "Title", "Items", "SelectedIndex");
             page.Selected += (s, e) => { raised.Add(e.SelectedIndex); model.Selected.Execute(e); };
             page.IconSelected += (s, e) => { iconRaised.Add(e.SelectedIndex); model.IconSelected.Execute(e); };
             return page;
@@ -73,9 +71,9 @@ namespace AttentivePhone.Tests
             SelectModel model = new SelectModel(4);
             List<int> raised = new List<int>(), iconRaised = new List<int>();
             SelectPage page = BindSelectPage(model, raised, iconRaised);
-            Show(page);
+            TestTree.Show(page);
 
-            Tap(Rows(page)[2]);
+            TestTree.Tap(Rows(page)[2]);
 
             Assert.Equal(new[] { 2 }, raised);
             Assert.Equal(2, model.SelectedIndex);
@@ -90,9 +88,9 @@ namespace AttentivePhone.Tests
             SelectModel model = new SelectModel(4);
             List<int> raised = new List<int>(), iconRaised = new List<int>();
             SelectPage page = BindSelectPage(model, raised, iconRaised);
-            Show(page);
+            TestTree.Show(page);
 
-            Tap(Find<Border>(Rows(page)[3]).Single());
+            TestTree.Tap(TestTree.Find<Border>(Rows(page)[3]).Single());
 
             Assert.Equal(new[] { 3 }, iconRaised);
             Assert.Equal(new[] { 3 }, model.IconSelections);
@@ -108,8 +106,8 @@ namespace AttentivePhone.Tests
             SelectModel model = new SelectModel(4);
             List<int> raised = new List<int>(), iconRaised = new List<int>();
             SelectPage page = BindSelectPage(model, raised, iconRaised);
-            Show(page);
-            Point icon = Middle(Find<Border>(Rows(page)[1]).Single());
+            TestTree.Show(page);
+            Point icon = Middle(TestTree.Find<Border>(Rows(page)[1]).Single());
 
             TouchScreen.Press(icon);
             TouchScreen.Move(new Point(icon.X, icon.Y + 19));
@@ -130,8 +128,8 @@ namespace AttentivePhone.Tests
             SelectModel model = new SelectModel(4);
             List<int> raised = new List<int>(), iconRaised = new List<int>();
             SelectPage page = BindSelectPage(model, raised, iconRaised);
-            Show(page);
-            Tap(Rows(page)[1]);
+            TestTree.Show(page);
+            TestTree.Tap(Rows(page)[1]);
 
             model.Refill(3);
 
@@ -168,7 +166,7 @@ namespace AttentivePhone.Tests
         private static SimpleSelectPage BindSimpleSelectPage(SimpleSelectModel model, List<int> raised)
         {
             SimpleSelectPage page = new SimpleSelectPage();
-            Bind(page, model, "AppName", "Title", "Items", "SelectedIndex");
+            TestTree.Bind(page, model, "AppName", "Title", "Items", "SelectedIndex");
             page.Selected += (s, e) => { raised.Add(e.SelectedIndex); model.Selected.Execute(e); };
             return page;
         }
@@ -179,9 +177,9 @@ namespace AttentivePhone.Tests
             SimpleSelectModel model = new SimpleSelectModel("5 minutes", "10 minutes", "15 minutes");
             List<int> raised = new List<int>();
             SimpleSelectPage page = BindSimpleSelectPage(model, raised);
-            Show(page);
+            TestTree.Show(page);
 
-            Tap(Texts(page).Single(t => t.Text == "10 minutes"));
+            TestTree.Tap(Texts(page).Single(t => t.Text == "10 minutes"));
 
             Assert.Equal(new[] { 1 }, raised);
             Assert.Equal(1, model.SelectedIndex);
@@ -194,7 +192,7 @@ namespace AttentivePhone.Tests
             SimpleSelectModel model = new SimpleSelectModel("5 minutes", "10 minutes", "15 minutes");
             List<int> raised = new List<int>();
             SimpleSelectPage page = BindSimpleSelectPage(model, raised);
-            Show(page);
+            TestTree.Show(page);
 
             model.Choose(2);
 
@@ -231,17 +229,17 @@ namespace AttentivePhone.Tests
                 new SimpleMultipleSelectPageItemContext("Wednesday"));
             List<int[]> raised = new List<int[]>();
             SimpleMultipleSelectPage page = new SimpleMultipleSelectPage();
-            Bind(page, model, "AppName", "Title", "Items", "SelectedIndex");
+            TestTree.Bind(page, model, "AppName", "Title", "Items", "SelectedIndex");
             page.SelectionChanged += (s, e) => { raised.Add(e.SelectedIndex.ToArray()); model.SelectionChanged.Execute(e); };
-            PhoneApplicationPage owner = Show(page);
+            PhoneApplicationPage owner = TestTree.Show(page);
             // The list shows once the page has the phone's orientation; the user holds it sideways.
             TurnPhone(owner, page, SimpleMultipleSelectPage.PageOrientationProperty, SupportedPageOrientation.Landscape);
 
-            List<CheckBox> boxes = Find<CheckBox>(page);
+            List<CheckBox> boxes = TestTree.Find<CheckBox>(page);
             Assert.Equal(new bool?[] { false, true, false }, boxes.Select(b => b.IsChecked));
-            Tap(boxes[2]);
+            TestTree.Tap(boxes[2]);
             Phone.DoEvents();
-            Tap(boxes[1]);
+            TestTree.Tap(boxes[1]);
             Phone.DoEvents();
 
             Assert.Equal(new[] { new[] { 1, 2 }, new[] { 2 } }, raised);
@@ -257,14 +255,14 @@ namespace AttentivePhone.Tests
                 new SimpleMultipleSelectPageItemContext("Tuesday"));
             List<int[]> raised = new List<int[]>();
             SimpleMultipleSelectPage page = new SimpleMultipleSelectPage();
-            Bind(page, model, "Items", "SelectedIndex");
+            TestTree.Bind(page, model, "Items", "SelectedIndex");
             page.SelectionChanged += (s, e) => { raised.Add(e.SelectedIndex.ToArray()); model.SelectionChanged.Execute(e); };
-            PhoneApplicationPage owner = Show(page);
+            PhoneApplicationPage owner = TestTree.Show(page);
             TurnPhone(owner, page, SimpleMultipleSelectPage.PageOrientationProperty, SupportedPageOrientation.Landscape);
-            CheckBox tuesday = Find<CheckBox>(page)[1];
+            CheckBox tuesday = TestTree.Find<CheckBox>(page)[1];
 
-            Tap(tuesday);
-            Tap(tuesday);
+            TestTree.Tap(tuesday);
+            TestTree.Tap(tuesday);
             Phone.DoEvents();
 
             Assert.Empty(raised);
@@ -305,7 +303,7 @@ namespace AttentivePhone.Tests
         private static DeletePage BindDeletePage(DeleteModel model)
         {
             DeletePage page = new DeletePage();
-            Bind(page, model, "AppName", "Title", "Items", "DeleteIndex", "IsDoneEnabled");
+            TestTree.Bind(page, model, "AppName", "Title", "Items", "DeleteIndex", "IsDoneEnabled");
             page.Editing += (s, e) => model.Editing.Execute(e);
             page.Done += (s, e) => model.Done.Execute(e);
             page.Canceled += (s, e) => model.Canceled.Execute(null);
@@ -314,12 +312,12 @@ namespace AttentivePhone.Tests
 
         private static Button DoneButton(DeletePage page)
         {
-            return Find<Button>(page).Single(b => (string)b.Content == "Done");
+            return TestTree.Find<Button>(page).Single(b => (string)b.Content == "Done");
         }
 
         private static Button CancelButton(DeletePage page)
         {
-            return Find<Button>(page).Single(b => (string)b.Content == "Cancel");
+            return TestTree.Find<Button>(page).Single(b => (string)b.Content == "Cancel");
         }
 
         [Fact]
@@ -327,13 +325,13 @@ namespace AttentivePhone.Tests
         {
             DeleteModel model = new DeleteModel(4);
             DeletePage page = BindDeletePage(model);
-            Show(page);
+            TestTree.Show(page);
             Assert.False(DoneButton(page).IsEnabled);
 
-            List<CheckBox> boxes = Find<CheckBox>(page);
-            Tap(boxes[3]);
+            List<CheckBox> boxes = TestTree.Find<CheckBox>(page);
+            TestTree.Tap(boxes[3]);
             Phone.DoEvents();
-            Tap(boxes[1]);
+            TestTree.Tap(boxes[1]);
             Phone.DoEvents();
 
             Assert.Equal(new[] { new[] { 3 }, new[] { 1, 3 } }, model.Edits.Select(e => e.DeleteIndex.ToArray()));
@@ -348,12 +346,12 @@ namespace AttentivePhone.Tests
         {
             DeleteModel model = new DeleteModel(3);
             DeletePage page = BindDeletePage(model);
-            Show(page);
-            CheckBox box = Find<CheckBox>(page)[0];
+            TestTree.Show(page);
+            CheckBox box = TestTree.Find<CheckBox>(page)[0];
 
-            Tap(box);
+            TestTree.Tap(box);
             Phone.DoEvents();
-            Tap(box);
+            TestTree.Tap(box);
             Phone.DoEvents();
 
             DeleteEventArgs last = model.Edits.Last();
@@ -368,13 +366,13 @@ namespace AttentivePhone.Tests
         {
             DeleteModel model = new DeleteModel(5);
             DeletePage page = BindDeletePage(model);
-            Show(page);
-            List<CheckBox> boxes = Find<CheckBox>(page);
-            Tap(boxes[0]);
-            Tap(boxes[4]);
+            TestTree.Show(page);
+            List<CheckBox> boxes = TestTree.Find<CheckBox>(page);
+            TestTree.Tap(boxes[0]);
+            TestTree.Tap(boxes[4]);
             Phone.DoEvents();
 
-            Tap(DoneButton(page));
+            TestTree.Tap(DoneButton(page));
 
             DeleteEventArgs done = Assert.Single(model.Dones);
             Assert.True(done.IsDeleted);
@@ -387,11 +385,11 @@ namespace AttentivePhone.Tests
         {
             DeleteModel model = new DeleteModel(3);
             DeletePage page = BindDeletePage(model);
-            Show(page);
-            Tap(Find<CheckBox>(page)[1]);
+            TestTree.Show(page);
+            TestTree.Tap(TestTree.Find<CheckBox>(page)[1]);
             Phone.DoEvents();
 
-            Tap(CancelButton(page));
+            TestTree.Tap(CancelButton(page));
 
             Assert.Equal(1, model.Cancels);
             Assert.Empty(model.Dones);
@@ -415,13 +413,13 @@ namespace AttentivePhone.Tests
             BitmapImage icon = new BitmapImage(new Uri("/Images/AppIcon.png", UriKind.Relative));
             SettingModel model = new SettingModel("Attentive Phone", "Settings", icon);
             SettingPage page = new SettingPage();
-            Bind(page, model, "AppName", "Title", "AppIcon");
-            Show(page);
+            TestTree.Bind(page, model, "AppName", "Title", "AppIcon");
+            TestTree.Show(page);
 
             List<string> texts = Texts(page).Where(t => t.Visibility == Visibility.Visible).Select(t => t.Text).ToList();
             Assert.Contains("attentive phone", texts);
             Assert.Contains("SETTINGS", texts);
-            Image shown = Find<Image>(page).Single();
+            Image shown = TestTree.Find<Image>(page).Single();
             Assert.Equal(Visibility.Visible, shown.Visibility);
             Assert.Same(icon, shown.Source);
         }
@@ -454,21 +452,19 @@ namespace AttentivePhone.Tests
         [Fact]
         public void SelectPageSelectionAndScrollComeBackAfterTheAppIsAway()
         {
-            new Application();
-            Lifetime.Launch();
             PhoneApplicationFrame frame = new PhoneApplicationFrame();
             SelectOwner first = new SelectOwner();
             frame.Content = first;
             Application.Current.RootVisual = frame;
             Phone.DoEvents();
             // The user scrolls the list up by a finger's drag, then taps a row.
-            Point start = Middle(Find<Grid>(Rows(first.Page)[5]).Single());
+            Point start = Middle(TestTree.Find<Grid>(Rows(first.Page)[5]).Single());
             TouchScreen.Press(start);
             TouchScreen.Move(new Point(start.X, start.Y - 200));
             TouchScreen.Release();
             double scrolled = List(first.Page).ScrollViewer.VerticalOffset;
             Assert.True(scrolled > 0);
-            Tap(Rows(first.Page)[7]);
+            TestTree.Tap(Rows(first.Page)[7]);
             Assert.Equal(7, first.Model.SelectedIndex);
 
             // The app is sent away and its instance dropped; the phone starts it again on the same page.
@@ -489,26 +485,6 @@ namespace AttentivePhone.Tests
 
         // ---- the caller's side ----
 
-        /// <summary>Binds each named property of the page to the view model's property of that name, as the XAML's {Binding Name} does.</summary>
-        private static void Bind(FrameworkElement page, object model, params string[] names)
-        {
-            page.DataContext = model;
-            foreach (string name in names)
-            {
-                DependencyProperty property = (DependencyProperty)page.GetType().GetField(name + "Property").GetValue(null);
-                page.SetBinding(property, new Binding(name));
-            }
-        }
-
-        /// <summary>The page on the caller's phone page, shown by the phone.</summary>
-        private static PhoneApplicationPage Show(UIElement page)
-        {
-            PhoneApplicationPage owner = new PhoneApplicationPage { Content = page };
-            new Application().RootVisual = owner;
-            Phone.DoEvents();
-            return owner;
-        }
-
         /// <summary>The user turns the phone; the caller hands the page the phone page's orientation.</summary>
         private static void TurnPhone(PhoneApplicationPage owner, FrameworkElement page, DependencyProperty orientation, SupportedPageOrientation turnedTo)
         {
@@ -517,50 +493,25 @@ namespace AttentivePhone.Tests
             Phone.DoEvents();
         }
 
-        /// <summary>A finger taps what the screen shows: the element and all that holds it are visible.</summary>
-        private static void Tap(UIElement element)
-        {
-            for (UIElement shown = element; shown != null; shown = ((FrameworkElement)shown).Parent as UIElement)
-            {
-                Assert.Equal(Visibility.Visible, shown.Visibility);
-            }
-            TouchScreen.Tap(element);
-        }
-
         private static SListBox List(FrameworkElement page)
         {
-            return Find<SListBox>(page).Single();
+            return TestTree.Find<SListBox>(page).Single();
         }
 
         private static List<ListBoxItem> Rows(FrameworkElement page)
         {
-            return Find<ListBoxItem>(page);
+            return TestTree.Find<ListBoxItem>(page);
         }
 
         private static List<TextBlock> Texts(FrameworkElement page)
         {
-            return Find<TextBlock>(page);
+            return TestTree.Find<TextBlock>(page);
         }
 
         private static Point Middle(FrameworkElement element)
         {
             Point corner = TouchScreen.PositionOf(element);
             return new Point(corner.X + element.ActualWidth / 2, corner.Y + element.ActualHeight / 2);
-        }
-
-        private static List<T> Find<T>(DependencyObject root) where T : DependencyObject
-        {
-            List<T> found = new List<T>();
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(root); i++)
-            {
-                DependencyObject child = VisualTreeHelper.GetChild(root, i);
-                if (child is T)
-                {
-                    found.Add((T)child);
-                }
-                found.AddRange(Find<T>(child));
-            }
-            return found;
         }
     }
 }
