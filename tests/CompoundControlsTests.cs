@@ -47,12 +47,17 @@ namespace AttentivePhone.Tests
             switch (kind)
             {
                 case "CompCtrlCheckBox":
-                    CompCtrlCheckBox checkBox = new CompCtrlCheckBox { Text = "Wi-Fi" };
+                    Label label = new Label { Text = "Mute on flip" };
+                    CompCtrlCheckBox checkBox = new CompCtrlCheckBox();
+                    TestTree.Bind(checkBox, label, "Text");
                     checkBox.Checked += (s, e) => events.Add("Checked");
                     checkBox.Unchecked += (s, e) => events.Add("Unchecked");
                     box = checkBox.CheckBox;
                     isChecked = () => checkBox.IsChecked;
                     Show(checkBox);
+                    Assert.Contains("Mute on flip", Texts(checkBox));
+                    label.Text = "Mute when face down";
+                    Assert.Contains("Mute when face down", Texts(checkBox));
                     break;
                 case "CompCtrlAutoSizeCheckBox":
                     CompCtrlAutoSizeCheckBox autoSize = new CompCtrlAutoSizeCheckBox { Text = "Wi-Fi" };
@@ -358,12 +363,30 @@ namespace AttentivePhone.Tests
         }
 
         [Fact]
-        public void PageStateOverTheLimitIsNotKept()
+        public void PageStateUnderTheLimitIsKeptAndOverItIsNot()
         {
             StateModel saved = new StateModel { Name = new string('x', 512 * 1024) };
 
             Assert.False(saved.SavePageState());
             Assert.False(new StateModel().RestorePageState());
+
+            StateModel under = new StateModel { Name = new string('x', 512 * 1024 - 64) };
+            Assert.True(under.SavePageState());
+            StateModel restored = new StateModel();
+            Assert.True(restored.RestorePageState());
+            Assert.Equal(under.Name, restored.Name);
+        }
+
+        /// <summary>The caller's view model of a check box's label.</summary>
+        private class Label : GalaSoft.MvvmLight.ObservableObject
+        {
+            private string text;
+
+            public string Text
+            {
+                get { return text; }
+                set { Set(ref text, value); }
+            }
         }
 
         /// <summary>A view model that keeps one value of each kind the serializers take.</summary>

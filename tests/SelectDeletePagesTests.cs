@@ -405,6 +405,12 @@ namespace AttentivePhone.Tests
                 Title = title;
                 AppIcon = icon;
             }
+
+            public void Rename(string appName, string title)
+            {
+                AppName = appName;
+                Title = title;
+            }
         }
 
         [Fact]
@@ -422,6 +428,11 @@ namespace AttentivePhone.Tests
             Image shown = TestTree.Find<Image>(page).Single();
             Assert.Equal(Visibility.Visible, shown.Visibility);
             Assert.Same(icon, shown.Source);
+
+            model.Rename("Night Owl", "Snooze");
+            texts = Texts(page).Where(t => t.Visibility == Visibility.Visible).Select(t => t.Text).ToList();
+            Assert.Contains("night owl", texts);
+            Assert.Contains("SNOOZE", texts);
         }
 
         // ---- page state ----

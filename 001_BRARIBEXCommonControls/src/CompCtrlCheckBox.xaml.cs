@@ -66,7 +66,8 @@ namespace BRARIBEX.Common.Controls
 
         public void SetText(string text)
         {
-            Text = text;
+            if (Text != text)
+                Text = text;
             // A null Text shows as an empty label instead of passing null to the TextBlock.
             if (text == null)
             {
@@ -106,7 +107,8 @@ namespace BRARIBEX.Common.Controls
 
         public void SetSubText(string subText)
         {
-            SubText = subText;
+            if (SubText != subText)
+                SubText = subText;
             // A null SubText shows as an empty second line in the same way.
             if (subText == null)
             {

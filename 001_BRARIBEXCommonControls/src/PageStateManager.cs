@@ -89,10 +89,9 @@ namespace BRARIBEX.Common.Controls
                             customHandler(serializer);
                         }
 
-                        // GetBuffer returns the whole internal buffer, which can be longer than
-                        // the bytes actually written, so the saved array and the size check both
-                        // use the buffer length.
-                        var bytes = stream.GetBuffer();
+                        // ToArray returns only the bytes written, so the saved array and the
+                        // size check both use the written length.
+                        var bytes = stream.ToArray();
                         // The limit is 512 * 1024 = 524288 bytes. Larger state is dropped with
                         // only a warning, and the method returns false.
                         if (bytes.Length <= PAGE_STATE_SIZE_LIMIT)

@@ -68,7 +68,8 @@ namespace BRARIBEX.Common.Controls
         /// </summary>
         public void SetAppName(string appName)
         {
-            AppName = appName;
+            if (AppName != appName)
+                AppName = appName;
             if (!string.IsNullOrEmpty(appName))
                 App_Header.Text = appName.ToLower();
             else
@@ -102,7 +103,8 @@ namespace BRARIBEX.Common.Controls
         /// </summary>
         public void SetTitle(string title)
         {
-            Title = title;
+            if (Title != title)
+                Title = title;
             if (!string.IsNullOrEmpty(title))
                 Title_placeholder.Text = title.ToUpper();
             else
