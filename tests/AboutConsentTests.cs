@@ -67,11 +67,11 @@ namespace AttentivePhone.Tests
             model.ConsentLink = "Privacy statement";
             ConsentPage page = ShowConsentPage(model, new List<string>());
 
-            Assert.Equal(new[] { "Location", "This app uses your location.", "Privacy statement" }, ShownTexts(page));
+            Assert.Equal(new[] { "Allow", "Cancel", "Location", "This app uses your location.", "Privacy statement" }, TestTree.ShownTexts(page));
 
             model.APConsentContent = "It also keeps your last place.";
 
-            Assert.Equal(new[] { "Location", "It also keeps your last place.", "This app uses your location.", "Privacy statement" }, ShownTexts(page));
+            Assert.Equal(new[] { "Allow", "Cancel", "Location", "It also keeps your last place.", "This app uses your location.", "Privacy statement" }, TestTree.ShownTexts(page));
         }
 
         [Fact]
@@ -113,12 +113,11 @@ namespace AttentivePhone.Tests
         public void VersionInfoShowsNameVersionBuildAndCopyrightWithTheLabels()
         {
             BRARIBEXVersionInfo info = ShowVersionInfo(new PhoneApplicationFrame());
-            Assert.Empty(ShownTexts(info));
+            Assert.Empty(TestTree.ShownTexts(info));
 
             info.Show();
 
-            Assert.Equal(new[] { "All rights reserved.", "Copyright 2010 - 2011", "Version 1.3 (Build 42)", "Attentive" }, ShownTexts(info));
-            Assert.Equal("Technical support", TestTree.Find<HyperlinkButton>(info).Single().Content);
+            Assert.Equal(new[] { "All rights reserved.", "Copyright 2010 - 2011", "Technical support", "Version 1.3 (Build 42)", "Attentive" }, TestTree.ShownTexts(info));
         }
 
         /// <summary>
@@ -265,10 +264,6 @@ namespace AttentivePhone.Tests
         // ---- the screen ----
 
         /// <summary>The texts the screen shows under the element, top of the markup first.</summary>
-        private static List<string> ShownTexts(UIElement root)
-        {
-            return TestTree.Find<TextBlock>(root).Where(t => TestTree.IsShown(t) && !string.IsNullOrEmpty(t.Text)).Select(t => t.Text).ToList();
-        }
     }
 
 }

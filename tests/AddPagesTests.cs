@@ -68,6 +68,7 @@ namespace AttentivePhone.Tests
             SearchViewModel vm = new SearchViewModel();
             AddPage page = ShowAddPage(vm);
             vm.Items = Results(3);
+            Assert.Equal(new[] { "result 1", "match 1" }, TestTree.ShownTexts(TestTree.Find<ListBoxItem>(page)[1]));
 
             TouchScreen.Tap(Row(page, "result 1"));
             TouchScreen.Tap(Row(page, "result 1"));
@@ -102,6 +103,7 @@ namespace AttentivePhone.Tests
             AddSelectPage page = ShowAddSelectPage(vm);
             vm.Load(true, false, false);
             Phone.DoEvents();
+            Assert.Equal(new[] { "match 2", "result 2" }, TestTree.ShownTexts(TestTree.Find<ListBoxItem>(page)[2]));
 
             TouchScreen.Tap(TestTree.Find<CheckBox>(page)[2]);
             Phone.DoEvents();
@@ -254,7 +256,7 @@ namespace AttentivePhone.Tests
 
             public void Load(params bool[] selected)
             {
-                Items = selected.Select((s, i) => new AddSelectPageItemContext("result " + i, null, s)).ToList();
+                Items = selected.Select((s, i) => new AddSelectPageItemContext("result " + i, "match " + i, s)).ToList();
             }
 
             protected override void OnSelectionChanged(ICollection<int> selectedIndex)
@@ -315,7 +317,7 @@ namespace AttentivePhone.Tests
 
         private static List<AddPageItemContext> Results(int count)
         {
-            return Enumerable.Range(0, count).Select(i => new AddPageItemContext("result " + i, null)).ToList();
+            return Enumerable.Range(0, count).Select(i => new AddPageItemContext("result " + i, "match " + i)).ToList();
         }
 
         // ---- the screen ----

@@ -32,12 +32,13 @@ namespace AttentivePhone.Tests
         {
             public readonly List<int> Selections = new List<int>();
             public readonly List<int> IconSelections = new List<int>();
+            public static readonly BitmapImage Bell = new BitmapImage(new Uri("/Images/Bell.png", UriKind.Relative));
 
             public SelectModel(int count)
             {
                 AppName = "Ringtones";
                 Title = "Pick one";
-                Items = Enumerable.Range(0, count).Select(i => new SelectPageItemContext("Tone " + i)).ToList();
+                Items = Enumerable.Range(0, count).Select(i => i == 2 ? new SelectPageItemContext("Tone 2", "Default", Bell) : new SelectPageItemContext("Tone " + i)).ToList();
             }
 
             public void Refill(int count)
@@ -72,6 +73,11 @@ namespace AttentivePhone.Tests
             List<int> raised = new List<int>(), iconRaised = new List<int>();
             SelectPage page = BindSelectPage(model, raised, iconRaised);
             TestTree.Show(page);
+            // Each row shows its text, and its sub text and icon where it has them.
+            Assert.Equal(new[] { "Tone 1" }, TestTree.ShownTexts(Rows(page)[1]));
+            Assert.DoesNotContain(TestTree.Find<Image>(Rows(page)[1]), TestTree.IsShown);
+            Assert.Equal(new[] { "Tone 2", "Default" }, TestTree.ShownTexts(Rows(page)[2]));
+            Assert.Same(SelectModel.Bell, TestTree.Find<Image>(Rows(page)[2]).Single(TestTree.IsShown).Source);
 
             TestTree.Tap(Rows(page)[2]);
 
@@ -231,11 +237,10 @@ namespace AttentivePhone.Tests
             SimpleMultipleSelectPage page = new SimpleMultipleSelectPage();
             TestTree.Bind(page, model, "AppName", "Title", "Items", "SelectedIndex");
             page.SelectionChanged += (s, e) => { raised.Add(e.SelectedIndex.ToArray()); model.SelectionChanged.Execute(e); };
-            PhoneApplicationPage owner = TestTree.Show(page);
-            // The list shows once the page has the phone's orientation; the user holds it sideways.
-            TurnPhone(owner, page, SimpleMultipleSelectPage.PageOrientationProperty, SupportedPageOrientation.Landscape);
+            TestTree.Show(page);
 
             List<CheckBox> boxes = TestTree.Find<CheckBox>(page);
+            Assert.Equal(new[] { "Monday", "Tuesday", "Wednesday" }, boxes.Select(b => TestTree.ShownTexts(b).Single()));
             Assert.Equal(new bool?[] { false, true, false }, boxes.Select(b => b.IsChecked));
             TestTree.Tap(boxes[2]);
             Phone.DoEvents();
@@ -257,8 +262,7 @@ namespace AttentivePhone.Tests
             SimpleMultipleSelectPage page = new SimpleMultipleSelectPage();
             TestTree.Bind(page, model, "Items", "SelectedIndex");
             page.SelectionChanged += (s, e) => { raised.Add(e.SelectedIndex.ToArray()); model.SelectionChanged.Execute(e); };
-            PhoneApplicationPage owner = TestTree.Show(page);
-            TurnPhone(owner, page, SimpleMultipleSelectPage.PageOrientationProperty, SupportedPageOrientation.Landscape);
+            TestTree.Show(page);
             CheckBox tuesday = TestTree.Find<CheckBox>(page)[1];
 
             TestTree.Tap(tuesday);
@@ -329,6 +333,7 @@ namespace AttentivePhone.Tests
             Assert.False(DoneButton(page).IsEnabled);
 
             List<CheckBox> boxes = TestTree.Find<CheckBox>(page);
+            Assert.Equal(new[] { "Note 0", "Note 1", "Note 2", "Note 3" }, boxes.Select(b => TestTree.ShownTexts(b).Single()));
             TestTree.Tap(boxes[3]);
             Phone.DoEvents();
             TestTree.Tap(boxes[1]);
@@ -495,14 +500,6 @@ namespace AttentivePhone.Tests
         }
 
         // ---- the caller's side ----
-
-        /// <summary>The user turns the phone; the caller hands the page the phone page's orientation.</summary>
-        private static void TurnPhone(PhoneApplicationPage owner, FrameworkElement page, DependencyProperty orientation, SupportedPageOrientation turnedTo)
-        {
-            owner.OrientationChanged += (s, e) => page.SetValue(orientation, e.Orientation);
-            owner.SupportedOrientations = turnedTo;
-            Phone.DoEvents();
-        }
 
         private static SListBox List(FrameworkElement page)
         {

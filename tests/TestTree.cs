@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 using Microsoft.Phone.Controls;
@@ -61,6 +63,12 @@ namespace AttentivePhone.Tests
                 }
             }
             return true;
+        }
+
+        /// <summary>The non-empty texts that the screen shows under the root, top of the markup first.</summary>
+        public static List<string> ShownTexts(UIElement root)
+        {
+            return Find<TextBlock>(root).Where(t => IsShown(t) && !string.IsNullOrEmpty(t.Text)).Select(t => t.Text).ToList();
         }
 
         /// <summary>The elements of the type in the shown tree under the root, top of the markup first.</summary>

@@ -668,7 +668,7 @@ namespace BRARIBEX.Common.Controls
         /// <param name="e">Event data to use for Completed event</param>
         private void PortraitUpSBCompleted(object sender, System.EventArgs e)
         {
-            // Show List_BOX_select(default is collapsed) after animation completed
+            // Show List_BOX_select again after animation completed
             List_BOX_select.Visibility = System.Windows.Visibility.Visible;
         }
 
@@ -677,7 +677,7 @@ namespace BRARIBEX.Common.Controls
         /// <param name="e">Event data to use for Completed event</param>
         private void LandscapeRightSBCompleted(object sender, System.EventArgs e)
         {
-            // Show List_BOX_select(default is collapsed) after animation completed
+            // Show List_BOX_select again after animation completed
             List_BOX_select.Visibility = System.Windows.Visibility.Visible;
         }
 
@@ -686,7 +686,7 @@ namespace BRARIBEX.Common.Controls
         /// <param name="e">Event data to use for Completed event</param>
         private void LandscapeLeftSBCompleted(object sender, System.EventArgs e)
         {
-            // Show List_BOX_select(default is collapsed) after animation completed
+            // Show List_BOX_select again after animation completed
             List_BOX_select.Visibility = System.Windows.Visibility.Visible;
         }
 
@@ -697,7 +697,7 @@ namespace BRARIBEX.Common.Controls
                 // Start Orientation Rotate Animation Effect
                 OrientationChangeEffect.GetInstance().StartEffect(this.LayoutRoot, LayoutSubRoot, orientation.ToString(), isOrientationChangeAnimationEnable);
 
-                // Hide List_BOX_select(default is collapsed) before (PortraitUpSB|LandscapeRightSB|LandscapeLeftSB) animation completed
+                // Hide List_BOX_select before (PortraitUpSB|LandscapeRightSB|LandscapeLeftSB) animation completed
                 List_BOX_select.Visibility = Visibility.Collapsed;
 
                 // Execute visual state animation

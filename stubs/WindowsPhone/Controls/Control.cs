@@ -194,7 +194,7 @@ namespace System.Windows.Controls
 
     /// <summary>
     /// The one child of a content holder: the content itself when it is an element, else the tree
-    /// its template builds for it (with the content as DataContext), else none.
+    /// its template builds for it (with the content as DataContext), else a text block of its text.
     /// </summary>
     internal sealed class ContentSlot
     {
@@ -249,6 +249,11 @@ namespace System.Windows.Controls
                     fromTemplate = true;
                 }
                 child = root;
+            }
+            else if (child == null && m_content != null && Template == null)
+            {
+                // With no template a value shows as its text, as Silverlight's default presenter does.
+                child = new TextBlock { Text = m_content.ToString() };
             }
             UIElement old = m_child;
             m_child = child;
