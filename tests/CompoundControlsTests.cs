@@ -55,9 +55,9 @@ namespace AttentivePhone.Tests
                     box = checkBox.CheckBox;
                     isChecked = () => checkBox.IsChecked;
                     Show(checkBox);
-                    Assert.Contains("Mute on flip", Texts(checkBox));
+                    Assert.Contains("Mute on flip", TestTree.ShownTexts(checkBox));
                     label.Text = "Mute when face down";
-                    Assert.Contains("Mute when face down", Texts(checkBox));
+                    Assert.Contains("Mute when face down", TestTree.ShownTexts(checkBox));
                     break;
                 case "CompCtrlAutoSizeCheckBox":
                     CompCtrlAutoSizeCheckBox autoSize = new CompCtrlAutoSizeCheckBox { Text = "Wi-Fi" };
@@ -112,17 +112,17 @@ namespace AttentivePhone.Tests
             toggle.Checked += (s, e) => events.Add("Checked");
             toggle.Unchecked += (s, e) => events.Add("Unchecked");
             Show(toggle);
-            Assert.Contains("Off", Texts(toggle));
+            Assert.Contains("Off", TestTree.ShownTexts(toggle));
 
             TouchScreen.Tap(toggle.ToggleSwitch);
             Assert.Equal(new[] { "Checked" }, events);
             Assert.True(toggle.IsChecked);
-            Assert.Contains("On", Texts(toggle));
+            Assert.Contains("On", TestTree.ShownTexts(toggle));
 
             TouchScreen.Tap(toggle.ToggleSwitch);
             Assert.Equal(new[] { "Checked", "Unchecked" }, events);
             Assert.False(toggle.IsChecked);
-            Assert.Contains("Off", Texts(toggle));
+            Assert.Contains("Off", TestTree.ShownTexts(toggle));
         }
 
         // ---- drop-down list ----
@@ -305,12 +305,12 @@ namespace AttentivePhone.Tests
             CompCtrlNoteItem note = new CompCtrlNoteItem { Title = "Shopping", Icon = icon, Publish = "2011-05-02" };
             Show(divider, statement, news, note);
 
-            Assert.Equal(new[] { "Sound" }, Texts(divider));
-            Assert.Equal(new[] { "Turn the phone over to mute it." }, Texts(statement));
-            Assert.Equal(new[] { "Update", "Version 2 is out.", "2011-05-01" }, Texts(news));
-            Assert.Equal(new[] { "Shopping", "2011-05-02" }, Texts(note));
-            Assert.Equal(new ImageSource[] { icon }, Shown<Image>(news).Select(i => i.Source));
-            Assert.Equal(new ImageSource[] { icon }, Shown<Image>(note).Select(i => i.Source));
+            Assert.Equal(new[] { "Sound" }, TestTree.ShownTexts(divider));
+            Assert.Equal(new[] { "Turn the phone over to mute it." }, TestTree.ShownTexts(statement));
+            Assert.Equal(new[] { "Update", "Version 2 is out.", "2011-05-01" }, TestTree.ShownTexts(news));
+            Assert.Equal(new[] { "Shopping", "2011-05-02" }, TestTree.ShownTexts(note));
+            Assert.Equal(new ImageSource[] { icon }, TestTree.Find<Image>(news).Where(TestTree.IsShown).Select(i => i.Source));
+            Assert.Equal(new ImageSource[] { icon }, TestTree.Find<Image>(note).Where(TestTree.IsShown).Select(i => i.Source));
         }
 
         // ---- orientation ----
@@ -451,32 +451,6 @@ namespace AttentivePhone.Tests
                 screen.Children.Add(control);
             }
             TestTree.Show(screen);
-        }
-
-        /// <summary>The texts the control shows: its visible, non-empty text blocks.</summary>
-        private static List<string> Texts(DependencyObject control)
-        {
-            return Shown<TextBlock>(control).Select(t => t.Text).Where(t => !string.IsNullOrEmpty(t)).ToList();
-        }
-
-        private static List<T> Shown<T>(DependencyObject root) where T : UIElement
-        {
-            List<T> shown = new List<T>();
-            int count = VisualTreeHelper.GetChildrenCount(root);
-            for (int i = 0; i < count; i++)
-            {
-                UIElement child = VisualTreeHelper.GetChild(root, i) as UIElement;
-                if (child == null || child.Visibility != Visibility.Visible)
-                {
-                    continue;
-                }
-                if (child is T)
-                {
-                    shown.Add((T)child);
-                }
-                shown.AddRange(Shown<T>(child));
-            }
-            return shown;
         }
     }
 }

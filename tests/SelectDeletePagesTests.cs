@@ -427,7 +427,7 @@ namespace AttentivePhone.Tests
             TestTree.Bind(page, model, "AppName", "Title", "AppIcon");
             TestTree.Show(page);
 
-            List<string> texts = Texts(page).Where(t => t.Visibility == Visibility.Visible).Select(t => t.Text).ToList();
+            List<string> texts = TestTree.ShownTexts(page);
             Assert.Contains("attentive phone", texts);
             Assert.Contains("SETTINGS", texts);
             Image shown = TestTree.Find<Image>(page).Single();
@@ -435,7 +435,7 @@ namespace AttentivePhone.Tests
             Assert.Same(icon, shown.Source);
 
             model.Rename("Night Owl", "Snooze");
-            texts = Texts(page).Where(t => t.Visibility == Visibility.Visible).Select(t => t.Text).ToList();
+            texts = TestTree.ShownTexts(page);
             Assert.Contains("night owl", texts);
             Assert.Contains("SNOOZE", texts);
         }
