@@ -150,12 +150,40 @@ namespace AttentivePhone.Tests
                 Start(1, 0);
                 GetInterface.MyBRARIBEXSensorSetting session = GetInterface.comClass;
                 WaitFor(() => session.ListenerThread != null);
+                // A wait still blocked does not keep the closed app's process alive.
+                Assert.True(session.ListenerThread.IsBackground);
 
                 leave();
 
                 Assert.False(session.IsSessionOpen);
                 Assert.True(session.ListenerThread.Join(TIMEOUT));
             }
+        }
+
+        [Fact]
+        public void ListeningStartedAgainOnTheKeptInstanceGetsEachSlideOnce()
+        {
+            GetInterface.comClass = new GetInterface.MyBRARIBEXSensorSetting();
+            GetInterface.comInterface = GetInterface.comClass;
+            GetInterface.MyBRARIBEXSensorSetting session = GetInterface.comClass;
+            int slides = 0;
+            QWERTYSlideEvents.QWERTYEventHandler counted = (sender, e) => Interlocked.Increment(ref slides);
+            QWERTYSlideEvents events = QWERTYSlideEvents.GetInst();
+            events.StartListening(counted);
+            WaitFor(() => session.ListenerThread != null);
+            Thread first = session.ListenerThread;
+
+            events.StopListening();
+            events.StartListening(counted);
+            WaitFor(() => session.ListenerThread != first);
+            Sensor.SlideOut = true;
+            WaitFor(() => slides > 0);
+
+            int iResultCode;
+            session.EndEvent(out iResultCode);
+            events.StopListening();
+            Assert.True(first.Join(TIMEOUT) && session.ListenerThread.Join(TIMEOUT));
+            Assert.Equal(1, slides);
         }
 
         [Fact]

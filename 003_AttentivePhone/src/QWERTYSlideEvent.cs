@@ -68,15 +68,15 @@ namespace AttentivePhone
         {
             GetInterface.comInterface.DebugLog("[AttentivePhone]StartListening");
             m_QWERTYEventHandler = SlideEvents;
-            m_hInstance.eventQWERTYSlideEventHandler += new QWERTYSlideEvents.QWERTYEventHandler(SlideEvents.Invoke);
+            eventQWERTYSlideEventHandler += m_QWERTYEventHandler;
             InitThread();
         }       
 
         public void StopListening()
         {
-            if (m_hInstance != null)
+            if (m_QWERTYEventHandler != null)
             {
-                m_hInstance.eventQWERTYSlideEventHandler -= m_QWERTYEventHandler;
+                eventQWERTYSlideEventHandler -= m_QWERTYEventHandler;
                 // Clearing the instance and the thread reference is what ends the listening loop
                 // after its next wait returns. The thread itself is not joined.
                 m_hInstance = null;
@@ -107,7 +107,10 @@ namespace AttentivePhone
             // Ensures at most one listening thread per instance while the reference is held.
             if (m_Thread_QWERTY == null)
             {
+                // A background thread, so that a wait still blocked does not keep the app's
+                // process alive once it closes.
                 m_Thread_QWERTY = new Thread(Thread_QWERTY);
+                m_Thread_QWERTY.IsBackground = true;
                 m_Thread_QWERTY.Start();
             }
         }
