@@ -235,7 +235,7 @@ namespace AttentivePhone.Tests
             wrapper.Init(list);
             int flushed = 0;
             wrapper.OnCacheFlushed += () => flushed++;
-            TextBlock inserted = Row(100), added = Row(101);
+            TextBlock inserted = Row(100), added = Row(101), before = Row(102);
 
             // A finger drags the list up; while it is on the screen the caller edits the list.
             Point start = TouchScreen.PositionOf(rows[2]);
@@ -243,6 +243,9 @@ namespace AttentivePhone.Tests
             TouchScreen.Move(new Point(start.X + 10, start.Y + 36 - 200));
             Assert.True(((ScrollViewer)VisualTreeHelper.GetChild(list, 0)).VerticalOffset > 0);
             wrapper.RemoveItem(0);
+            // Edits by item hit that item where the edits queued before them have moved it.
+            wrapper.RemoveItem(rows[5]);
+            wrapper.InsertItem(rows[10], before);
             wrapper.InsertItem(0, inserted);
             wrapper.AddItemAndUpdate(added);
             wrapper.SetSelectionIndex(0);
@@ -251,7 +254,7 @@ namespace AttentivePhone.Tests
 
             TouchScreen.Release();
 
-            Assert.Equal(new[] { "row 100" }.Concat(Enumerable.Range(1, 19).Select(i => "row " + i)).Concat(new[] { "row 101" }), rows.Select(r => r.Text));
+            Assert.Equal(new[] { 100, 1, 2, 3, 4, 6, 7, 8, 9, 102 }.Concat(Enumerable.Range(10, 10)).Concat(new[] { 101 }).Select(i => "row " + i), rows.Select(r => r.Text));
             Assert.Equal(0, list.SelectedIndex);
             Assert.Equal(1, flushed);
         }

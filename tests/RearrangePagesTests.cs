@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using BRARIBEX.Common.Controls;
+using Microsoft.Phone.Controls;
 using WindowsPhone.StandIn;
 using Xunit;
 
@@ -123,6 +124,38 @@ namespace AttentivePhone.Tests
             RearrangeDeleteEventArgs done = Assert.Single(model.Dones);
             Assert.Equal(new[] { 1, 2, 0, 3 }, done.RearrangeIndex);
             Assert.Equal(new[] { 2 }, done.DeleteIndex);
+        }
+
+        [Fact]
+        public void RearrangeSelectPageFilledInLandscapeTakesADragFromALowerRowOnceTurnedToPortrait()
+        {
+            RearrangeSelectPage page = new RearrangeSelectPage();
+            PhoneApplicationPage owner = ShowInLandscape(page, RearrangeSelectPage.PageOrientationProperty);
+            RearrangeSelectModel model = new RearrangeSelectModel("0", "1", "2", "3", "4", "5", "6", "7", "8", "9");
+            TestTree.Bind(page, model, "Items", "RearrangeIndex");
+            page.Editing += (s, e) => model.Editing.Execute(e);
+
+            owner.SupportedOrientations = SupportedPageOrientation.Portrait;
+            Phone.DoEvents();
+            Drag(GRIP_X, 6, 1);
+
+            Assert.Equal(new[] { 0, 6, 1, 2, 3, 4, 5, 7, 8, 9 }, model.RearrangeIndex);
+        }
+
+        [Fact]
+        public void RearrangeDeletePageFilledInLandscapeTakesADragFromALowerRowOnceTurnedToPortrait()
+        {
+            RearrangeDeletePage page = new RearrangeDeletePage();
+            PhoneApplicationPage owner = ShowInLandscape(page, RearrangeDeletePage.PageOrientationProperty);
+            RearrangeDeleteModel model = new RearrangeDeleteModel("0", "1", "2", "3", "4", "5", "6", "7", "8", "9");
+            TestTree.Bind(page, model, "Items", "RearrangeIndex");
+            page.Editing += (s, e) => model.Editing.Execute(e);
+
+            owner.SupportedOrientations = SupportedPageOrientation.Portrait;
+            Phone.DoEvents();
+            Drag(GRIP_X, 6, 1);
+
+            Assert.Equal(new[] { 0, 6, 1, 2, 3, 4, 5, 7, 8, 9 }, model.RearrangeIndex);
         }
 
         [Fact]
@@ -249,6 +282,19 @@ namespace AttentivePhone.Tests
             page.Canceled += (s, e) => model.Canceled.Execute(null);
             TestTree.Show(page);
             return page;
+        }
+
+        /// <summary>
+        /// The page on the caller's phone page, which hands each turn of the phone to the page's
+        /// PageOrientation; the phone page is then turned to landscape.
+        /// </summary>
+        private static PhoneApplicationPage ShowInLandscape(UserControl page, DependencyProperty orientation)
+        {
+            PhoneApplicationPage owner = TestTree.Show(page);
+            owner.OrientationChanged += (s, e) => page.SetValue(orientation, e.Orientation);
+            owner.SupportedOrientations = SupportedPageOrientation.Landscape;
+            Phone.DoEvents();
+            return owner;
         }
 
         /// <summary>A finger slides the rows up over the text column by the given number of rows.</summary>

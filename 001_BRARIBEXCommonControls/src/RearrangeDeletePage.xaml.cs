@@ -260,6 +260,8 @@ namespace BRARIBEX.Common.Controls
         private void OnPageOrientationChanged(PageOrientation oldValue, PageOrientation newValue)
         {
             ChangeOrientation(newValue);
+            // The rows' visible height follows the list's height in the new orientation.
+            contentHeight = Math.Min(LISTBOX_ITEM_HEIGHT * pageCollection.Count, GetListBoxHeight());
         }
         
         public RearrangeDeletePage()
@@ -742,7 +744,7 @@ namespace BRARIBEX.Common.Controls
 
         /// <summary>
         /// contentHeight is the visible height of the rows, capped at the list's height. It is
-        /// computed with the orientation current at that time and is not recalculated on rotation.
+        /// computed with the orientation current at that time and again on each rotation.
         /// </summary>
         private void DoSetCollection(ICollection<RearrangeDeletePageItemContext> collection)
         {

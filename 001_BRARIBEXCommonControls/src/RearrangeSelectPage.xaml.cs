@@ -628,6 +628,8 @@ namespace BRARIBEX.Common.Controls
         private void OnPageOrientationChanged(PageOrientation oldValue, PageOrientation newValue)
         {
             ChangeOrientation(newValue);
+            // The rows' visible height follows the list's height in the new orientation.
+            this.contentHeight = Math.Min(LISTBOX_ITEM_HEIGHT * this.pageCollection.Count, GetListBoxHeight());
         }
 
         /// <summary>
@@ -704,8 +706,8 @@ namespace BRARIBEX.Common.Controls
         private double rearrangeTabOffset;
         /// <summary>
         /// Height of the rows actually present, capped at the list height. Example: 4 rows give
-        /// 288, and 20 rows in portrait give 556. Set only in DoSetCollection, using the
-        /// orientation at that moment.
+        /// 288, and 20 rows in portrait give 556. Set in DoSetCollection and again when the
+        /// orientation changes, using the orientation at that moment.
         /// </summary>
         private int contentHeight;
         private DispatcherTimer timer;

@@ -130,10 +130,8 @@ namespace BRARIBEX.Common.Controls {
 				return;
 			}
 			
-			// The index is resolved now, not at flush time, so queued removes or inserts ahead of
-			// this one can shift which item it hits. For example, with [a,b,c], queuing
-			// RemoveItem(0) then RemoveItem(c) removes a and then nothing, since c's index 2 is
-			// past the end by then.
+			// The item's index is looked up again when the action runs, so queued removes or
+			// inserts ahead of this one cannot shift which item it hits.
 			int index = pageCollection.IndexOf( item );
 			if( -1 == index ) {
 				DebugUtil.LogError( "[ListBoxWrapper][RemoveItemByitem] item not found" );
@@ -141,7 +139,7 @@ namespace BRARIBEX.Common.Controls {
 			}
 			
 			try {
-				RemoveItemAction action = new RemoveItemAction( index );
+				IListBoxAction action = new ItemIndexAction( item, i => new RemoveItemAction( i ) );
 				
 				if( !isScrolling ) action.Act( wrappedListBox, pageCollection );
 				else actionCache.Add( action );
@@ -184,8 +182,7 @@ namespace BRARIBEX.Common.Controls {
 				return;
 			}
 			
-			// The new item goes before targetItem, at its current index, and is subject to the
-			// same index shift as a queued removal.
+			// The new item goes before targetItem, at its index when the action runs.
 			int index = pageCollection.IndexOf( targetItem );
 			if( -1 == index ) {
 				DebugUtil.LogError( "[ListBoxWrapper][InsertItemByItem] item not found" );
@@ -193,7 +190,7 @@ namespace BRARIBEX.Common.Controls {
 			}
 			
 			try {
-				InsertItemAction action = new InsertItemAction( index, insertItem );
+				IListBoxAction action = new ItemIndexAction( targetItem, i => new InsertItemAction( i, insertItem ) );
 				
 				if( !isScrolling ) action.Act( wrappedListBox, pageCollection );
 				else actionCache.Add( action );
@@ -258,8 +255,7 @@ namespace BRARIBEX.Common.Controls {
 				return;
 			}
 			
-			// Uses the index at call time; if queued actions run before it, a different item may
-			// end up selected.
+			// Uses the item's index when the action runs, after any queued actions before it.
 			int index = pageCollection.IndexOf( item );
 			if( -1 == index ) {
 				DebugUtil.LogError( "[ListBoxWrapper][SetSelectionIndex] item not found" );
@@ -267,7 +263,7 @@ namespace BRARIBEX.Common.Controls {
 			}
 			
 			try {
-				SetSelectionIndexAction action = new SetSelectionIndexAction( index );
+				IListBoxAction action = new ItemIndexAction( item, i => new SetSelectionIndexAction( i ) );
 				
 				if( !isScrolling ) action.Act( wrappedListBox, pageCollection );
 				else actionCache.Add( action );
@@ -366,6 +362,24 @@ namespace BRARIBEX.Common.Controls {
 				foreach( T item in items ) {
 					pageCollection.Add( item );
 				}
+			}
+		}
+		
+		/// <summary>
+		/// Runs an index action at the item's index as it is when the action runs; an item gone by
+		/// then gives -1, which the index action logs and skips.
+		/// </summary>
+		private class ItemIndexAction : IListBoxAction {
+			private T item;
+			private Func<int, IListBoxAction> indexAction;
+			
+			public ItemIndexAction( T targetItem, Func<int, IListBoxAction> newIndexAction ) {
+				item = targetItem;
+				indexAction = newIndexAction;
+			}
+			
+			public void Act( ListBox listBox, ObservableCollection<T> pageCollection ) {
+				indexAction( pageCollection.IndexOf( item ) ).Act( listBox, pageCollection );
 			}
 		}
 		
