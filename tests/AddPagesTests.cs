@@ -156,6 +156,17 @@ namespace AttentivePhone.Tests
             Assert.Equal(new[] { 1 }, vm2.SelectedIndex);
             Assert.Equal(new bool?[] { false, true, false }, TestTree.Find<CheckBox>(page2).Select(b => b.IsChecked));
             Assert.Empty(events);
+
+            // Next time the owner's list has shrunk to one row: the saved row 1 is gone, so
+            // nothing comes back selected.
+            Assert.True(vm2.SavePageState());
+            PickViewModel vm3 = new PickViewModel();
+            vm3.Load(true);
+            Assert.True(vm3.RestorePageState());
+            Phone.DoEvents();
+
+            Assert.Empty(vm3.SelectedIndex);
+            Assert.False(vm3.Items.Single().Selected);
         }
 
         [Fact]

@@ -357,10 +357,11 @@ namespace BRARIBEX.Common.Controls
                             {
                                 item.Selected = false;
                             }
+                            // An index past the end of the current Items (the list shrank since
+                            // the save) is dropped, so only rows that still exist are selected.
+                            newSelectedIndex.RemoveAll(index => index >= items.Count);
                             foreach (var index in newSelectedIndex)
                             {
-                                // Each index is used as-is, so it must still be within the current
-                                // Items list.
                                 items[index].Selected = true;
                             }
                             SelectedIndex = newSelectedIndex;

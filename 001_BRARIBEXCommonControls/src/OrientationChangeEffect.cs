@@ -59,13 +59,17 @@ namespace BRARIBEX.Common.Controls
             tmp_sub_root = subroot;
 
             // The snapshot from an earlier run may still be on screen if that run did not finish;
-            // it is removed first so it is not captured into the new snapshot, and the sub root is
-            // made fully visible again.
+            // it is removed first so it is not captured into the new snapshot, the sub root is
+            // made fully visible again and that run's storyboard is stopped.
             if (root.Children.Contains(imgScreen))
             {
                 root.Children.Remove(imgScreen);
                 if (subroot != null)
                     subroot.Opacity = 1;
+                // The unfinished storyboard is stopped and unhooked, so its Completed cannot
+                // remove the new snapshot or stop the new storyboard.
+                sbImageBG.Completed -= sbImageBG_Completed;
+                sbImageBG.Stop();
             }
 
             // Must run before the orientation branch, because the size and position setters write
@@ -138,6 +142,8 @@ namespace BRARIBEX.Common.Controls
                 {
                     root.Children.Remove(imgScreen);
                     subroot.Opacity = 1;
+                    sbImageBG.Completed -= sbImageBG_Completed;
+                    sbImageBG.Stop();
                 }
 
                 TransInitial();

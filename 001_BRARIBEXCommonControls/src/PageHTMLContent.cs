@@ -13,14 +13,14 @@ namespace BRARIBEX.Common.Controls
         public PageHTMLContent()
         {
             InitializeComponent();
-            // Handlers are attached in Loaded, and Loaded can fire again each time the page
-            // returns to the visual tree, so a reload repeats the navigation and adds the browser
-            // handlers again.
+            // Handlers are attached in the first Loaded only; Loaded fires again each time the page
+            // returns to the visual tree, and the form the user filled in must stay.
             this.Loaded += OnLoaded;
         }
 
         public void OnLoaded(object sender, RoutedEventArgs e)
         {
+            this.Loaded -= OnLoaded;
             browser.Navigating += BrowserNavigating;
             browser.Navigated += BrowserNavigated;
             browser.NavigationFailed += BrowserNavigationFailed;

@@ -90,11 +90,12 @@ namespace BRARIBEX.Common.Controls
         #endregion
 
         /// <summary>
-        /// Handlers are attached on every Loaded, so if the page loads more than once each event
-        /// gets an extra handler and the page navigates again.
+        /// Handlers are attached and the page navigates on the first Loaded only, so a page that
+        /// loads again keeps its handlers single and the form the user filled in.
         /// </summary>
         public void OnLoaded(object sender, RoutedEventArgs e)
         {       
+            this.Loaded -= OnLoaded;
             this.browser.Navigating += new EventHandler<NavigatingEventArgs>(BrowserNavigating);
             this.browser.Navigated += new EventHandler<System.Windows.Navigation.NavigationEventArgs>(BrowserNavigated);
             this.browser.NavigationFailed += new NavigationFailedEventHandler(BrowserNavigationFailed);
