@@ -125,6 +125,20 @@ namespace AttentivePhone.Tests
             Assert.Contains("Off", TestTree.ShownTexts(toggle));
         }
 
+        [Fact]
+        public void ToggleSwitchWithoutAStateShowsItsOffText()
+        {
+            CompCtrlToggleSwitch toggle = new CompCtrlToggleSwitch { Header = "Pocket mode" };
+            Show(toggle);
+            TouchScreen.Tap(toggle.ToggleSwitch);
+
+            toggle.IsChecked = null;
+            toggle.OnText = "Yes";
+            toggle.OffText = "No";
+
+            Assert.Contains("No", TestTree.ShownTexts(toggle));
+        }
+
         // ---- drop-down list ----
 
         public static IEnumerable<object[]> DropDownLists()
@@ -210,6 +224,22 @@ namespace AttentivePhone.Tests
             TouchScreen.TypeText("ab");
 
             Assert.Equal(new[] { "TextChanged a", "TextChanged ab" }, events);
+        }
+
+        [Fact]
+        public void EditBoxTextFollowsATwoWayBinding()
+        {
+            Label search = new Label { Text = "" };
+            CompCtrlEditBox edit = new CompCtrlEditBox { DataContext = search };
+            edit.SetBinding(CompCtrlEditBox.TextProperty, new System.Windows.Data.Binding("Text") { Mode = System.Windows.Data.BindingMode.TwoWay });
+            Show(edit);
+
+            TouchScreen.Tap(edit.EditBox);
+            TouchScreen.TypeText("ab");
+            Assert.Equal("ab", search.Text);
+
+            search.Text = "";
+            Assert.Equal("", edit.Text);
         }
 
         [Fact]
@@ -337,6 +367,19 @@ namespace AttentivePhone.Tests
 
             VisualStateGroup group = (VisualStateGroup)VisualStateManager.GetVisualStateGroups((FrameworkElement)control.Content)[0];
             Assert.Equal("LandscapeLeft", group.CurrentState.Name);
+        }
+
+        [Fact]
+        public void CheckBoxOfOneLineKeepsItsSecondLineInPlaceOnRotation()
+        {
+            CompCtrlCheckBox checkBox = new CompCtrlCheckBox { Text = "Mute on flip", SubText = "Also during calls" };
+            Show(checkBox);
+            checkBox.CustomHeight = 100;
+
+            checkBox.PageOrientation = PageOrientation.LandscapeLeft;
+
+            Assert.Equal(49, Canvas.GetTop((UIElement)checkBox.FindName("subTextStackPanel")));
+            Assert.Equal(100, checkBox.Height);
         }
 
         // ---- page state ----

@@ -192,11 +192,11 @@ namespace BRARIBEX.Common.Controls
                 double delta = height - Height;
                 Height = height;
                 subTextStackPanel.Height = subTextStackPanel.Height + delta;
-                // The panel, check box and label are kept the same height as the control so the
-                // whole row stays tappable and the label can fill it.
+                // The panel and check box are kept the same height as the control so the whole row
+                // stays tappable; the label keeps the height of its text, which ChangeOrientation
+                // measures.
                 textStackPanel.Height = this.Height;
                 checkbox.Height = this.Height;
-                checkboxContent.Height = checkbox.Height;
             }
         }
 
@@ -388,7 +388,6 @@ namespace BRARIBEX.Common.Controls
             subTextStackPanel.Height = subTextStackPanel.Height + delta;
             textStackPanel.Height = Height;
             checkbox.Height = Height;
-            checkboxContent.Height = checkbox.Height;
         }
         #endregion
     }

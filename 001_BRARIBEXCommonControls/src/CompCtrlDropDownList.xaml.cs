@@ -41,6 +41,8 @@ namespace BRARIBEX.Common.Controls
         public CompCtrlDropDownList()
         {
             InitializeComponent();
+            // Attached once here, so the pick made during the first opening is stored too.
+            listbox1.SelectionChanged += new SelectionChangedEventHandler(listbox1_SelectionChanged);
         }
 
         //  Function : 設定 ListBox 內容
@@ -139,9 +141,8 @@ namespace BRARIBEX.Common.Controls
                         sbReduce.Children.Add(showProgress2);
 
                         sbReduce.Begin();
-                        // A new SelectionChanged handler is added on every close, so the handler
-                        // count grows with each use.
-                        listbox1.SelectionChanged += new SelectionChangedEventHandler(listbox1_SelectionChanged);
+                        // The closed list takes no taps, also when it was closed without a pick.
+                        listbox1.IsHitTestVisible = false;
                         sbReduce.Completed += new EventHandler(sbReduce_Completed);
                     }
                 }

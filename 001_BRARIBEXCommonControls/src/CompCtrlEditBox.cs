@@ -27,7 +27,8 @@ namespace BRARIBEX.Common.Controls
         /// <summary>
         /// The callback copies the property value into the inner edit box, so text set through a
         /// binding or SetValue reaches the screen. The CLR wrapper below reads and writes the inner
-        /// edit box directly and never calls SetValue.
+        /// edit box directly; edt_Edit_box_TextChanged writes the box's text back to the property,
+        /// so the property and a TwoWay binding follow typed text.
         /// </summary>
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(CompCtrlEditBox), new PropertyMetadata("", OnTextChanged));
         private static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -380,6 +381,11 @@ namespace BRARIBEX.Common.Controls
             // Click is raised on release, and only if the press also began on this button while it
             // was enabled.
             this.edt_Button.MouseLeftButtonUp += new MouseButtonEventHandler(edt_Button_MouseLeftButtonUp);
+            // A press released off the button leaves it unarmed.
+            this.edt_Button.MouseLeave += (s, e) =>
+            {
+                this.isEditButtonMouseDown = false;
+            };
 
             // Hide edit button and text by default.
             ShowButtonIcon(false);
@@ -429,6 +435,7 @@ namespace BRARIBEX.Common.Controls
 
         private void edt_Edit_box_TextChanged(object sender, TextChangedEventArgs e)
         {
+            SetValue(TextProperty, edt_Edit_box.Text);
             UpdateEditBox();
 
             // Raise TextChanged event of this control if there are listeners.
@@ -481,10 +488,10 @@ namespace BRARIBEX.Common.Controls
                         // original arguments.
                         Click(sender, e as RoutedEventArgs);
                     }
-
-                    // The flag is reset after each Click, so one press yields at most one Click.
-                    this.isEditButtonMouseDown = false;
                 }
+
+                // The flag is reset on each release, so one press yields at most one Click.
+                this.isEditButtonMouseDown = false;
             }
 
             // Restore edit box focus if it had focus before edit button is pressed.

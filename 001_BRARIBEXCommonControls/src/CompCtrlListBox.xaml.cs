@@ -30,6 +30,8 @@ namespace BRARIBEX.Common.Controls
         public CompCtrlListBox()
         {
             InitializeComponent();
+            // Attached once here, so the pick made during the first opening is stored too.
+            listbox1.SelectionChanged += new SelectionChangedEventHandler(listbox1_SelectionChanged);
         }
 
         /// <summary>
@@ -132,9 +134,9 @@ namespace BRARIBEX.Common.Controls
                     sbReduce.Children.Add(rootHeight);
 
                     sbReduce.Begin();
-                    // Item taps are enabled only while opened. The picked text is stored here and
-                    // shown once the close animation completes.
-                    listbox1.SelectionChanged += new SelectionChangedEventHandler(listbox1_SelectionChanged);
+                    // Item taps are enabled only while opened, also when it closes without a pick.
+                    // The picked text is shown once the close animation completes.
+                    listbox1.IsHitTestVisible = false;
                     sbReduce.Completed += new EventHandler(sbReduce_Completed);
                 }
                 catch (Exception ex)

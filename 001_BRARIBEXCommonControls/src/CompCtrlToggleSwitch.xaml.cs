@@ -227,9 +227,9 @@ namespace BRARIBEX.Common.Controls
 
         private void toggleSwitchButton_Indeterminate(object sender, RoutedEventArgs e)
         {
-            // The result text is not refreshed here, because RefreshToggleSwitchResult reads
-            // IsChecked.Value, which throws on null.
+            // With no state the result text shows the off text.
             IsChecked = null;
+            RefreshToggleSwitchResult();
         }
 
         private void toggleSwitchButton_MouseEnter(object sender, MouseEventArgs e)
@@ -270,12 +270,12 @@ namespace BRARIBEX.Common.Controls
             // defaults replace both.
             if (string.IsNullOrEmpty(OnText) || string.IsNullOrEmpty(OffText))
             {
-                // IsChecked.Value throws when the button state is null (indeterminate).
-                toggleSwitchResult.Text = toggleSwitchButton.IsChecked.Value ? LocalizedStrings.GetResourceString("AutoTranslated_ON") : LocalizedStrings.GetResourceString("AutoTranslated_OFF");
+                // A null button state (indeterminate) counts as off.
+                toggleSwitchResult.Text = toggleSwitchButton.IsChecked == true ? LocalizedStrings.GetResourceString("AutoTranslated_ON") : LocalizedStrings.GetResourceString("AutoTranslated_OFF");
             }
             else
             {
-                toggleSwitchResult.Text = toggleSwitchButton.IsChecked.Value ? OnText : OffText;
+                toggleSwitchResult.Text = toggleSwitchButton.IsChecked == true ? OnText : OffText;
             }
         }
         #endregion

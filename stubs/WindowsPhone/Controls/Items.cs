@@ -357,8 +357,8 @@ namespace System.Windows.Controls
         internal bool IsSelected { get; set; }
 
         // A press followed by a release over the item (both not handled by an element inside it)
-        // selects it, as a tap does: once the release has gone up the tree, which it leaves
-        // unhandled.
+        // selects it, as a tap does: in the item's own release, before the release goes on up the
+        // tree, which it leaves unhandled.
         internal override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             if (!e.Handled && IsEnabled)
@@ -377,7 +377,7 @@ namespace System.Windows.Controls
                 ListBox owner = Layout.OwnerOfContainer(this) as ListBox;
                 if (owner != null)
                 {
-                    WindowsPhone.StandIn.TouchScreen.AfterRelease(() => owner.NotifyItemTapped(this));
+                    owner.NotifyItemTapped(this);
                 }
             }
             base.OnMouseLeftButtonUp(e);
