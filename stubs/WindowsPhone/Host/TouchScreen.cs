@@ -25,7 +25,6 @@ namespace WindowsPhone.StandIn
         private static List<UIElement> s_tapped;
         private static List<UIElement> s_entered = new List<UIElement>();
         private static ScrollViewer s_scrolled;
-        private static List<Action> s_afterRelease = new List<Action>();
 
         /// <summary>The top-left corner of the element on the screen (the shown tree's coordinates).</summary>
         public static Point PositionOf(UIElement element)
@@ -139,18 +138,6 @@ namespace WindowsPhone.StandIn
                 // No inertia here: the content is at rest once the finger lifts.
                 scrolled.GoToScrollState(false);
             }
-            List<Action> taps = s_afterRelease;
-            s_afterRelease = new List<Action>();
-            foreach (Action tap in taps)
-            {
-                tap();
-            }
-        }
-
-        /// <summary>What a tap does once its release has been raised (a list item's selection).</summary>
-        internal static void AfterRelease(Action action)
-        {
-            s_afterRelease.Add(action);
         }
 
         /// <summary>
