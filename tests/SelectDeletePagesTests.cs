@@ -205,6 +205,28 @@ namespace AttentivePhone.Tests
             Assert.Equal(2, List(page).SelectedIndex);
             Assert.Empty(raised);
             Assert.Empty(model.Selections);
+
+            // The page keeps following its view model after the user's tap.
+            TestTree.Tap(Texts(page).Single(t => t.Text == "5 minutes"));
+            model.Choose(-1);
+            Assert.Equal(-1, List(page).SelectedIndex);
+        }
+
+        [Fact]
+        public void SimpleSelectPageWithoutViewModelTakesTheTapAndIsClearedInCode()
+        {
+            SimpleSelectPage page = new SimpleSelectPage { Items = new[] { "5 minutes", "10 minutes", "15 minutes" } };
+            List<int> raised = new List<int>();
+            page.Selected += (s, e) => raised.Add(e.SelectedIndex);
+            TestTree.Show(page);
+
+            TestTree.Tap(Texts(page).Single(t => t.Text == "10 minutes"));
+            Assert.Equal(new[] { 1 }, raised);
+            Assert.Equal(1, page.SelectedIndex);
+
+            page.SelectedIndex = -1;
+            Assert.Equal(-1, List(page).SelectedIndex);
+            Assert.Equal(new[] { 1 }, raised);
         }
 
         // ---- SimpleMultipleSelectPage ----
@@ -273,6 +295,40 @@ namespace AttentivePhone.Tests
             Assert.Equal(new[] { 0 }, model.SelectedIndex);
         }
 
+        [Fact]
+        public void SimpleMultipleSelectPageRestoredEmptySelectionClearsTheStoredTicks()
+        {
+            MultipleSelectModel model = new MultipleSelectModel(
+                new SimpleMultipleSelectPageItemContext("Monday"),
+                new SimpleMultipleSelectPageItemContext("Tuesday", true));
+            SimpleMultipleSelectPage page = new SimpleMultipleSelectPage();
+            TestTree.Bind(page, model, "Items", "SelectedIndex");
+            page.SelectionChanged += (s, e) => model.SelectionChanged.Execute(e);
+            TestTree.Show(page);
+            TestTree.Tap(TestTree.Find<CheckBox>(page)[1]);
+            Phone.DoEvents();
+            Assert.Empty(model.SelectedIndex);
+            model.SavePageState();
+
+            // The caller loads the stored days (Tuesday ticked), then restores what the user left.
+            MultipleSelectModel second = new MultipleSelectModel(
+                new SimpleMultipleSelectPageItemContext("Monday"),
+                new SimpleMultipleSelectPageItemContext("Tuesday", true));
+            Assert.True(second.RestorePageState());
+            List<int[]> raised = new List<int[]>();
+            SimpleMultipleSelectPage secondPage = new SimpleMultipleSelectPage();
+            TestTree.Bind(secondPage, second, "Items", "SelectedIndex");
+            secondPage.SelectionChanged += (s, e) => { raised.Add(e.SelectedIndex.ToArray()); second.SelectionChanged.Execute(e); };
+            TestTree.Show(secondPage);
+
+            Assert.Empty(second.SelectedIndex);
+            List<CheckBox> boxes = TestTree.Find<CheckBox>(secondPage);
+            Assert.Equal(new bool?[] { false, false }, boxes.Select(b => b.IsChecked));
+            TestTree.Tap(boxes[1]);
+            Phone.DoEvents();
+            Assert.Equal(new[] { new[] { 1 } }, raised);
+        }
+
         // ---- DeletePage ----
 
         private class DeleteModel : DeletePageViewModel
@@ -285,6 +341,18 @@ namespace AttentivePhone.Tests
             {
                 AppName = "Notes";
                 Title = "Delete";
+                Fill(count);
+            }
+
+            /// <summary>The notes are not loaded yet.</summary>
+            public DeleteModel()
+            {
+                AppName = "Notes";
+                Title = "Delete";
+            }
+
+            public void Fill(int count)
+            {
                 Items = Enumerable.Range(0, count).Select(i => new DeletePageItemContext("Note " + i)).ToList();
             }
 
@@ -398,6 +466,30 @@ namespace AttentivePhone.Tests
 
             Assert.Equal(1, model.Cancels);
             Assert.Empty(model.Dones);
+        }
+
+        [Fact]
+        public void DeletePageScrollComesBackWhenTheNotesAreLoadedAfterTheRestore()
+        {
+            DeleteModel model = new DeleteModel(20);
+            DeletePage page = BindDeletePage(model);
+            TestTree.Show(page);
+            ThemeRowHeights(page);
+            TestTree.Tap(TestTree.Find<CheckBox>(page)[7]);
+            Phone.DoEvents();
+            // The user has scrolled the list five rows down (a drag here would be taken by the check box).
+            List(page).ScrollViewer.ScrollToVerticalOffset(5);
+            model.SavePageState();
+
+            // The caller restores the page state first and loads its notes afterwards.
+            DeleteModel second = new DeleteModel();
+            DeletePage secondPage = BindDeletePage(second);
+            Assert.True(second.RestorePageState());
+            second.Fill(20);
+            ThemeRowHeights(secondPage);
+            TestTree.Show(secondPage);
+
+            Assert.Equal(5, List(secondPage).ScrollViewer.VerticalOffset);
         }
 
         // ---- SettingPage ----
@@ -514,6 +606,16 @@ namespace AttentivePhone.Tests
         private static List<TextBlock> Texts(FrameworkElement page)
         {
             return TestTree.Find<TextBlock>(page);
+        }
+
+        /// <summary>The phone's theme makes each check box row 72 high; the stand-in sizes none.</summary>
+        private static void ThemeRowHeights(FrameworkElement page)
+        {
+            Assert.NotEmpty(Rows(page));
+            foreach (ListBoxItem row in Rows(page))
+            {
+                row.Height = 72;
+            }
         }
 
         private static Point Middle(FrameworkElement element)

@@ -254,15 +254,17 @@ namespace BRARIBEX.Common.Controls
         {
             IsDoneEnabled = deserializer.DeserializeBoolean();
 
-            // Selections are restored only if Items was set before this runs.
+            // Selections are restored only if Items was set before this runs. The count and the
+            // indices are read either way, so the receivers of the message start at their values.
+            var deleteCount = deserializer.DeserializeInt();
             if (items != null)
             {
-                // Every flag is cleared first, so only the saved indices end up selected.
+                // Every flag is cleared first, so only the saved indices end up selected, and a
+                // saved empty selection empties DeleteIndex.
                 foreach (var item in items) item.Selected = false;
-                var deleteCount = deserializer.DeserializeInt();
+                var newDeleteIndex = new List<int>();
                 if (deleteCount > 0)
                 {
-                    var newDeleteIndex = new List<int>();
                     for (var i = 0; i < deleteCount; i++)
                     {
                         var index = deserializer.DeserializeInt();
@@ -271,8 +273,12 @@ namespace BRARIBEX.Common.Controls
                         items[index].Selected = true;
                         newDeleteIndex.Add(index);
                     }
-                    DeleteIndex = newDeleteIndex;
                 }
+                DeleteIndex = newDeleteIndex;
+            }
+            else
+            {
+                for (var i = 0; i < deleteCount; i++) deserializer.DeserializeInt();
             }
 
             DeletePageMessenger.Send(new DeletePageRestorePageStateMessage(deserializer));

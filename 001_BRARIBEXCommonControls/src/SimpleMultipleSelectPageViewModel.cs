@@ -334,19 +334,23 @@ namespace BRARIBEX.Common.Controls
         /// </summary>
         protected sealed override void OnRestorePageState(PrimitiveDeserializer deserializer)
         {
+            // The count and the indexes are read even when Items is not set yet, so the receivers
+            // of the message start at their own data.
+            var count = deserializer.DeserializeInt();
+
             // Deselect the item
             if (null != this.items)
             {
-                // All flags are cleared first, so only the restored indexes end up selected.
+                // All flags are cleared first, so only the restored indexes end up selected, and a
+                // saved empty selection empties SelectedIndex.
                 foreach (var item in this.items)
                 {
                     item.Selected = false;
                 }
 
-                var count = deserializer.DeserializeInt();
+                var index = new List<Int32>();
                 if (count > 0)
                 {
-                    var index = new List<Int32>();
                     for (Int32 i = 0; i < count; i++)
                     {
                         var selectedIndex = deserializer.DeserializeInt();
@@ -356,8 +360,15 @@ namespace BRARIBEX.Common.Controls
                         this.items[selectedIndex].Selected = true;
                         index.Add(selectedIndex);
                     }
+                }
 
-                    this.SelectedIndex = index;
+                this.SelectedIndex = index;
+            }
+            else
+            {
+                for (Int32 i = 0; i < count; i++)
+                {
+                    deserializer.DeserializeInt();
                 }
             }
             

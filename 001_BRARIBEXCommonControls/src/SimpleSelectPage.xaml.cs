@@ -458,6 +458,14 @@ namespace BRARIBEX.Common.Controls
         {
             int index = this.lbx_select.SelectedIndex;
             this.FireSelected(index);
+
+            // SelectedIndex takes the user's pick, so that setting it back later, e.g. to -1,
+            // reaches the list. It is left alone when a handler of Selected has already set it or
+            // moved the selection (a bound view model does so, and keeps its binding).
+            if (index != -1 && index == this.lbx_select.SelectedIndex && index != this.SelectedIndex)
+            {
+                this.SelectedIndex = index;
+            }
         }
 
         /// <summary>
