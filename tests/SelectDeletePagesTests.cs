@@ -89,6 +89,19 @@ namespace AttentivePhone.Tests
         }
 
         [Fact]
+        public void SelectPageWithoutViewModelTakesTheTapAndIsClearedInCode()
+        {
+            SelectPage page = new SelectPage { Items = new[] { new SelectPageItemContext("Tone 0"), new SelectPageItemContext("Tone 1") } };
+            TestTree.Show(page);
+
+            TestTree.Tap(Rows(page)[1]);
+            Assert.Equal(1, page.SelectedIndex);
+
+            page.SelectedIndex = -1;
+            Assert.Equal(-1, List(page).SelectedIndex);
+        }
+
+        [Fact]
         public void SelectPageTappingARowIconRaisesIconSelected()
         {
             SelectModel model = new SelectModel(4);

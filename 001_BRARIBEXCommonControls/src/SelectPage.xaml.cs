@@ -623,7 +623,16 @@ namespace BRARIBEX.Common.Controls
         {
             // Selected is raised for user selections only, because SetSelectedIndex unhooks this
             // handler while it sets the index.
-            FireSelected(lbx_select.SelectedIndex);
+            Int32 index = lbx_select.SelectedIndex;
+            FireSelected(index);
+
+            // SelectedIndex takes the user's pick, so that setting it back later, e.g. to -1,
+            // reaches the list. It is left alone when a handler of Selected has already set it or
+            // moved the selection (a bound view model does so, and keeps its binding).
+            if (index != -1 && index == lbx_select.SelectedIndex && index != SelectedIndex)
+            {
+                SelectedIndex = index;
+            }
         }
         #endregion
 
