@@ -505,6 +505,28 @@ namespace AttentivePhone.Tests
             Assert.Equal(5, List(secondPage).ScrollViewer.VerticalOffset);
         }
 
+        [Fact]
+        public void RestoredTicksPastTheEndOfAShrunkListAreDropped()
+        {
+            DeleteModel notes = new DeleteModel(3);
+            DeletePage page = BindDeletePage(notes);
+            TestTree.Show(page);
+            TestTree.Tap(TestTree.Find<CheckBox>(page)[2]);
+            Phone.DoEvents();
+            notes.SavePageState();
+            DeleteModel fewerNotes = new DeleteModel(2);
+            Assert.True(fewerNotes.RestorePageState());
+            Assert.Empty(fewerNotes.DeleteIndex);
+
+            MultipleSelectModel days = new MultipleSelectModel(
+                new SimpleMultipleSelectPageItemContext("Monday"),
+                new SimpleMultipleSelectPageItemContext("Tuesday", true));
+            days.SavePageState();
+            MultipleSelectModel fewerDays = new MultipleSelectModel(new SimpleMultipleSelectPageItemContext("Monday"));
+            Assert.True(fewerDays.RestorePageState());
+            Assert.Empty(fewerDays.SelectedIndex);
+        }
+
         // ---- SettingPage ----
 
         private class SettingModel : SettingPageViewModel

@@ -268,8 +268,9 @@ namespace BRARIBEX.Common.Controls
                     for (var i = 0; i < deleteCount; i++)
                     {
                         var index = deserializer.DeserializeInt();
-                        // Saved indices are used directly, so Items must hold at least as many
-                        // entries as when the state was saved.
+                        // An index past the end of the current Items (the list shrank since the
+                        // save) is dropped, so only rows that still exist are ticked.
+                        if (index >= items.Count) continue;
                         items[index].Selected = true;
                         newDeleteIndex.Add(index);
                     }

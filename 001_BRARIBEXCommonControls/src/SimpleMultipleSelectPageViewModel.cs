@@ -355,8 +355,10 @@ namespace BRARIBEX.Common.Controls
                     {
                         var selectedIndex = deserializer.DeserializeInt();
 
-                        // Each saved index must fall inside the current Items, in the same order
-                        // as when it was saved, so Items has to be set before restoring.
+                        // Each saved index refers to the current Items, in the same order as when
+                        // it was saved, so Items has to be set before restoring. An index past its
+                        // end (the list shrank since the save) is dropped.
+                        if (selectedIndex >= this.items.Count) continue;
                         this.items[selectedIndex].Selected = true;
                         index.Add(selectedIndex);
                     }
