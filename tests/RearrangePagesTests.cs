@@ -127,35 +127,19 @@ namespace AttentivePhone.Tests
         }
 
         [Fact]
-        public void RearrangeSelectPageFilledInLandscapeTakesADragFromALowerRowOnceTurnedToPortrait()
+        public void RearrangePagesFilledInLandscapeTakeADragFromALowerRowOnceTurnedToPortrait()
         {
-            RearrangeSelectPage page = new RearrangeSelectPage();
-            PhoneApplicationPage owner = ShowInLandscape(page, RearrangeSelectPage.PageOrientationProperty);
-            RearrangeSelectModel model = new RearrangeSelectModel("0", "1", "2", "3", "4", "5", "6", "7", "8", "9");
-            TestTree.Bind(page, model, "Items", "RearrangeIndex");
-            page.Editing += (s, e) => model.Editing.Execute(e);
+            RearrangeSelectPage selectPage = new RearrangeSelectPage();
+            RearrangeSelectModel selectModel = new RearrangeSelectModel("0", "1", "2", "3", "4", "5", "6", "7", "8", "9");
+            selectPage.Editing += (s, e) => selectModel.Editing.Execute(e);
+            FillInLandscapeTurnToPortraitAndDragRowSixUp(selectPage, RearrangeSelectPage.PageOrientationProperty, selectModel);
+            Assert.Equal(new[] { 0, 6, 1, 2, 3, 4, 5, 7, 8, 9 }, selectModel.RearrangeIndex);
 
-            owner.SupportedOrientations = SupportedPageOrientation.Portrait;
-            Phone.DoEvents();
-            Drag(GRIP_X, 6, 1);
-
-            Assert.Equal(new[] { 0, 6, 1, 2, 3, 4, 5, 7, 8, 9 }, model.RearrangeIndex);
-        }
-
-        [Fact]
-        public void RearrangeDeletePageFilledInLandscapeTakesADragFromALowerRowOnceTurnedToPortrait()
-        {
-            RearrangeDeletePage page = new RearrangeDeletePage();
-            PhoneApplicationPage owner = ShowInLandscape(page, RearrangeDeletePage.PageOrientationProperty);
-            RearrangeDeleteModel model = new RearrangeDeleteModel("0", "1", "2", "3", "4", "5", "6", "7", "8", "9");
-            TestTree.Bind(page, model, "Items", "RearrangeIndex");
-            page.Editing += (s, e) => model.Editing.Execute(e);
-
-            owner.SupportedOrientations = SupportedPageOrientation.Portrait;
-            Phone.DoEvents();
-            Drag(GRIP_X, 6, 1);
-
-            Assert.Equal(new[] { 0, 6, 1, 2, 3, 4, 5, 7, 8, 9 }, model.RearrangeIndex);
+            RearrangeDeletePage deletePage = new RearrangeDeletePage();
+            RearrangeDeleteModel deleteModel = new RearrangeDeleteModel("0", "1", "2", "3", "4", "5", "6", "7", "8", "9");
+            deletePage.Editing += (s, e) => deleteModel.Editing.Execute(e);
+            FillInLandscapeTurnToPortraitAndDragRowSixUp(deletePage, RearrangeDeletePage.PageOrientationProperty, deleteModel);
+            Assert.Equal(new[] { 0, 6, 1, 2, 3, 4, 5, 7, 8, 9 }, deleteModel.RearrangeIndex);
         }
 
         [Fact]
@@ -288,13 +272,17 @@ namespace AttentivePhone.Tests
         /// The page on the caller's phone page, which hands each turn of the phone to the page's
         /// PageOrientation; the phone page is then turned to landscape.
         /// </summary>
-        private static PhoneApplicationPage ShowInLandscape(UserControl page, DependencyProperty orientation)
+        private static void FillInLandscapeTurnToPortraitAndDragRowSixUp(UserControl page, DependencyProperty orientation, object model)
         {
             PhoneApplicationPage owner = TestTree.Show(page);
             owner.OrientationChanged += (s, e) => page.SetValue(orientation, e.Orientation);
             owner.SupportedOrientations = SupportedPageOrientation.Landscape;
             Phone.DoEvents();
-            return owner;
+            TestTree.Bind(page, model, "Items", "RearrangeIndex");
+
+            owner.SupportedOrientations = SupportedPageOrientation.Portrait;
+            Phone.DoEvents();
+            Drag(GRIP_X, 6, 1);
         }
 
         /// <summary>A finger slides the rows up over the text column by the given number of rows.</summary>
