@@ -184,25 +184,25 @@ namespace AttentivePhone
             bool bRes = false;
             bool bStatus = false;
 
-            uint regResult2 = 0;
+            uint regResult = 0;
             uint dwResult = 0;
             uint bitMask = 0;
             uint uGSNR = 0;
-            uint uP = 0;
+            uint uRegResult = 0;
 
             // Initialize BRARIBEX Registry. Init answers 0 (RESULT_SUCCESS) for success, and the
             // registry is read, written and deinitialized below only then.
             if (null != m_braribexRegistry)
             {
-                uP = m_braribexRegistry.Init();
-                GetInterface.comInterface.DebugLog("[AttentivePhone]: uRegInit=" + uP);
+                uRegResult = m_braribexRegistry.Init();
+                GetInterface.comInterface.DebugLog("[AttentivePhone]: uRegInit=" + uRegResult);
             }
 
             // Pocket mode stores dwEnable as the whole PSNRSetting value. The other sensors share
             // GSNRSetting and change only their own bit.
             if (type == SENSOR_POCKET_MODE) // Pocket mode save to PSNRSetting directly
             {
-                if (null != m_braribexRegistry && uP == RESULT_SUCCESS)
+                if (null != m_braribexRegistry && uRegResult == RESULT_SUCCESS)
                 {
                     bStatus = m_braribexRegistry.RegistrySetDWORD(
                         (BRARIBEXRegistry.E_HKEY)BRARIBEX.Common.Controls.BRARIBEXControlPanel.PlatformRegistry.BRARIBEX_LOCAL_MACHINE,
@@ -217,7 +217,7 @@ namespace AttentivePhone
             {
                 // GSNRSetting is read first so that bits belonging to the other sensors survive
                 // the write below. uGSNR stays 0 if the read is skipped.
-                if (null != m_braribexRegistry && uP == RESULT_SUCCESS)
+                if (null != m_braribexRegistry && uRegResult == RESULT_SUCCESS)
                 {
                     bStatus = m_braribexRegistry.RegistryGetDWORD(
                         (BRARIBEXRegistry.E_HKEY)BRARIBEX.Common.Controls.BRARIBEXControlPanel.PlatformRegistry.BRARIBEX_LOCAL_MACHINE,
@@ -252,7 +252,7 @@ namespace AttentivePhone
                 {
                     uGSNR &= ~bitMask;
                 }
-                if (null != m_braribexRegistry && uP == RESULT_SUCCESS)
+                if (null != m_braribexRegistry && uRegResult == RESULT_SUCCESS)
                 {
                     bStatus = m_braribexRegistry.RegistrySetDWORD(
                         (BRARIBEXRegistry.E_HKEY)BRARIBEX.Common.Controls.BRARIBEXControlPanel.PlatformRegistry.BRARIBEX_LOCAL_MACHINE,
@@ -263,16 +263,16 @@ namespace AttentivePhone
                 }
             }
             // Deintialize BRARIBEX Registry
-            if (null != m_braribexRegistry && uP == RESULT_SUCCESS)
+            if (null != m_braribexRegistry && uRegResult == RESULT_SUCCESS)
             {
-                uP = m_braribexRegistry.Deinit();
-                GetInterface.comInterface.DebugLog("[AttentivePhone]: Reg Deinit=" + uP);
+                uRegResult = m_braribexRegistry.Deinit();
+                GetInterface.comInterface.DebugLog("[AttentivePhone]: Reg Deinit=" + uRegResult);
             }
 
             // This is called even when the registry was not opened or the write failed, so the
             // native component is always told the new state.
-            GetInterface.comInterface.SetSensorState(type, dwEnable, ref regResult2);
-            if (regResult2 == 1)
+            GetInterface.comInterface.SetSensorState(type, dwEnable, ref regResult);
+            if (regResult == 1)
                 bRes = true;
 
             return bRes;
@@ -358,7 +358,7 @@ namespace AttentivePhone
                 // 98) and the mute item a larger sub-text gap (75 instead of 65).
                 if (CultureInfo.CurrentUICulture.Name == "de-DE")
                 {
-                    subControlHeight = (uint)123;
+                    subControlHeight = 123;
                 }
                 flipOverSpeaker = new CompCtrlCheckBox(subControlHeight, true, true);
                 status = getStatus(SENSOR_DRUING_CALL_SPEAKER);
@@ -374,7 +374,7 @@ namespace AttentivePhone
                 uint contralgap = CONTROL_GAP;
                 if (CultureInfo.CurrentUICulture.Name == "de-DE")
                 {
-                    contralgap = (uint)75;
+                    contralgap = 75;
                 }
                 flipOverMute = new CompCtrlCheckBox(subControlHeight, true, true);
                 status = getStatus(SENSOR_INCOMING_MUTE);
