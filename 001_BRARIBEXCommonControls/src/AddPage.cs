@@ -859,18 +859,18 @@ namespace BRARIBEX.Common.Controls
                 bool pending = false;
                 try
                 {
-                    IList<AddPageItemContext> p = Items;
+                    IList<AddPageItemContext> items = Items;
                     // Stage1 always clears the list first, so a null or empty collection leaves it
                     // empty and returns false.
-                    p.Clear();
+                    items.Clear();
                     if (collection != null && collection.Count > 0)
                     {
                         int count = 0;
-                        foreach (AddPageItemContext i in collection)
+                        foreach (AddPageItemContext context in collection)
                         {
                             if (count < itemCountPerPage)
                             {
-                                p.Add(i);
+                                items.Add(context);
                                 count++;
                             }
                             else if (count >= itemCountPerPage)
@@ -898,15 +898,15 @@ namespace BRARIBEX.Common.Controls
             {
                 try
                 {
-                    IList<AddPageItemContext> p = Items;
+                    IList<AddPageItemContext> items = Items;
                     // Stage2 rebuilds from the start, including the items Stage1 already added, so
                     // the result is exactly the given collection.
-                    p.Clear();
+                    items.Clear();
                     if (collection != null && collection.Count > 0)
                     {
-                        foreach (AddPageItemContext i in collection)
+                        foreach (AddPageItemContext context in collection)
                         {
-                            p.Add(i);
+                            items.Add(context);
                         }
                     }
                     OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("Item[]"));

@@ -235,7 +235,7 @@ namespace BRARIBEX.Common.Controls
             }
             set
             {
-                SetValue(AppNameProperty, (string)value);
+                SetValue(AppNameProperty, value);
             }
         }
         private void OnAppNameChanged(string oldValue, string newValue)
@@ -275,7 +275,7 @@ namespace BRARIBEX.Common.Controls
             }
             set
             {
-                SetValue(TitleProperty, (string)value);
+                SetValue(TitleProperty, value);
             }
         }
         private void OnTitleChanged(string oldValue, string newValue)
@@ -313,7 +313,7 @@ namespace BRARIBEX.Common.Controls
             }
             set
             {
-                SetValue(HintProperty, (string)value);
+                SetValue(HintProperty, value);
             }
         }
         private void OnHintChanged(string oldValue, string newValue)
@@ -344,7 +344,7 @@ namespace BRARIBEX.Common.Controls
             }
             set
             {
-                SetValue(InfoProperty, (string)value);
+                SetValue(InfoProperty, value);
             }
         }
         private void OnInfoChanged(string oldValue, string newValue)
@@ -375,7 +375,7 @@ namespace BRARIBEX.Common.Controls
             }
             set
             {
-                SetValue(ItemsProperty, (ICollection<AddSelectPageItemContext>)value);
+                SetValue(ItemsProperty, value);
             }
         }
         private void OnItemsChanged(ICollection<AddSelectPageItemContext> oldValue, ICollection<AddSelectPageItemContext> newValue)
@@ -402,8 +402,8 @@ namespace BRARIBEX.Common.Controls
                     // The first stage shows only one screenful: 9 rows when the app name is
                     // hidden, because the list then gains the header's height, otherwise 8. It
                     // returns true only when the collection holds more items than that.
-                    bool going = pageCollection.ConstructStage1(collection, (App_Header.Visibility == Visibility.Visible ? ITEM_COUNT_PER_PAGE : ITEM_COUNT_PER_PAGE_NO_APPNAME));
-                    if (going)
+                    bool pending = pageCollection.ConstructStage1(collection, (App_Header.Visibility == Visibility.Visible ? ITEM_COUNT_PER_PAGE : ITEM_COUNT_PER_PAGE_NO_APPNAME));
+                    if (pending)
                     {
                         // The full collection is kept for the timer tick, which replaces the
                         // partial list about CONSTRUCT_COLLECTION_DELAY (300) ms later.
@@ -441,7 +441,7 @@ namespace BRARIBEX.Common.Controls
             }
             set
             {
-                SetValue(SelectedIndexProperty, (ICollection<int>)value);
+                SetValue(SelectedIndexProperty, value);
             }
         }
 
@@ -464,7 +464,7 @@ namespace BRARIBEX.Common.Controls
             }
             set
             {
-                SetValue(PageOrientationProperty, (PageOrientation)value);
+                SetValue(PageOrientationProperty, value);
             }
         }
         private void OnPageOrientationChanged(PageOrientation oldValue, PageOrientation newValue)
@@ -491,7 +491,7 @@ namespace BRARIBEX.Common.Controls
             }
             set
             {
-                SetValue(EditStyleProperty, (AddSelectPageEditStyle)value);
+                SetValue(EditStyleProperty, value);
             }
         }
         private void OnEditStyleChanged(AddSelectPageEditStyle oldValue, AddSelectPageEditStyle newValue)
@@ -537,7 +537,7 @@ namespace BRARIBEX.Common.Controls
             }
             set
             {
-                SetValue(IsAppNameVisibleProperty, (bool)value);
+                SetValue(IsAppNameVisibleProperty, value);
             }
         }
         private void OnIsAppNameVisibleChanged(bool oldValue, bool newValue)
@@ -593,7 +593,7 @@ namespace BRARIBEX.Common.Controls
             }
             set
             {
-                SetValue(ReserveSpaceForApplicationBarProperty, (bool)value);
+                SetValue(ReserveSpaceForApplicationBarProperty, value);
             }
         }
         private void OnReserveSpaceForApplicationBarChanged(bool oldValue, bool newValue)

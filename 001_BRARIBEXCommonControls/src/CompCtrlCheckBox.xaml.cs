@@ -267,7 +267,7 @@ namespace BRARIBEX.Common.Controls
                 // The height is read before and after UpdateLayout so the difference is only the
                 // change caused by the new orientation's wrapping, e.g. 27 to 54 grows every part
                 // by 27.
-                double tmp = checkboxContent.ActualHeight;
+                double previousHeight = checkboxContent.ActualHeight;
                 checkboxContent.UpdateLayout();
                 double actualheigth = checkboxContent.ActualHeight;
                 if (actualheigth > 32)
@@ -276,12 +276,12 @@ namespace BRARIBEX.Common.Controls
                     // line moves down 28 from its loaded position; e.g. with the XAML top of 49 it
                     // goes to 77.
                     Canvas.SetTop(subTextStackPanel, subTextCanvasTop + 28);
-                    changeItemHeightDelta(actualheigth - tmp);
+                    changeItemHeightDelta(actualheigth - previousHeight);
                 }
                 else
                 {
                     Canvas.SetTop(subTextStackPanel, subTextCanvasTop);
-                    changeItemHeightDelta(actualheigth - tmp);
+                    changeItemHeightDelta(actualheigth - previousHeight);
                 }
             }
             catch (Exception e)
