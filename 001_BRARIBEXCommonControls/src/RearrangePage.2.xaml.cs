@@ -421,9 +421,9 @@ namespace BRARIBEX.Common.Controls
 
                     if (collection != null && collection.Count > 0)
                     {
-                        foreach (RearrangePageItemContext text in collection)
+                        foreach (RearrangePageItemContext item in collection)
                         {
-                            items.Add(new ItemContext(text));
+                            items.Add(new ItemContext(item));
                         }
                     }
 

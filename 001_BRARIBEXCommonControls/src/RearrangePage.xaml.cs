@@ -592,7 +592,7 @@ namespace BRARIBEX.Common.Controls
             // layout values 152, 48 it is 64.
             appNameShowHideShift = Canvas.GetTop(List_BOX_select) - Canvas.GetTop(App_Header) - 40;
 
-            (lbx_select as ItemsControl).ItemsSource = pageCollection;
+            lbx_select.ItemsSource = pageCollection;
             
             Loaded += SimpleMultipleSelect_Loaded;
 

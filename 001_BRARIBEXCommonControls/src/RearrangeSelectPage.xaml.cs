@@ -213,8 +213,8 @@ namespace BRARIBEX.Common.Controls
             {
                 try
                 {
-                    bool isChanged = PageViewModelBase.IsEqualCollection<int>(this.itemIndices, indices);
-                    if (isChanged == false)
+                    bool isEqual = PageViewModelBase.IsEqualCollection<int>(this.itemIndices, indices);
+                    if (isEqual == false)
                     {
                         this.itemIndices.Clear();
                         if (indices == null)
@@ -901,9 +901,9 @@ namespace BRARIBEX.Common.Controls
                     {
                         top = rearrange_tab_top_max;
                     }
-                    if (top < 0)
+                    if (top < REARRANGE_TAB_TOP_MIN)
                     {
-                        top = 0;
+                        top = REARRANGE_TAB_TOP_MIN;
                     }
 
                     this.Rearrange_TAB.SetValue(Canvas.TopProperty, top);

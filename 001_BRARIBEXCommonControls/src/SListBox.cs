@@ -63,7 +63,7 @@ namespace BRARIBEX.Common.Controls
                     return (childItemType)child;
                 }
 
-                childItemType retChild = (childItemType)FindVisualChildOfType<childItemType>(child);
+                childItemType retChild = FindVisualChildOfType<childItemType>(child);
                 if (null != retChild)
                 {
                     return retChild;

@@ -526,10 +526,10 @@ namespace BRARIBEX.Common.Controls
             List_BOX_select.Visibility = Visibility.Collapsed;
             // Holds for portrait orientations, which have a single visual state whether or not the
             // app name is shown.
-            bool isValidOrientation = orientation == PageOrientation.Portrait ||
+            bool isPortrait = orientation == PageOrientation.Portrait ||
                                       orientation == PageOrientation.PortraitUp || 
                                       orientation == PageOrientation.PortraitDown;
-            if (isValidOrientation)
+            if (isPortrait)
             {
                 VisualStateManager.GoToState(this, orientation.ToString(), true);
             }

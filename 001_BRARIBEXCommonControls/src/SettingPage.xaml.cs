@@ -296,9 +296,7 @@ namespace BRARIBEX.Common.Controls
         /// </summary>
         private void OnSavePageState(SettingPageSavePageStateMessage msg)
         {
-            double scrollOffSet = this.itemViewer.VerticalOffset;
-
-            msg.Serializer.Serialize(scrollOffSet);
+            msg.Serializer.Serialize(this.itemViewer.VerticalOffset);
         }
 
         /// <summary>

@@ -323,7 +323,7 @@ namespace BRARIBEX.Common.Controls
             }
             else
             {
-                serializer.Serialize((Int32)0);
+                serializer.Serialize(0);
             }
 
             SimpleMultipleSelectPageMessenger.Send(new SimpleMultipleSelectPageSavePageStateMessage(serializer));

@@ -349,10 +349,9 @@ namespace BRARIBEX.Common.Controls
 
             //set background base on theme
             SolidColorBrush backgroundBrush = base.Resources["PhoneBackgroundBrush"] as SolidColorBrush;
-            Color backgroundColor = backgroundBrush.Color;
             // Brightness is the average of the R, G and B channels, from 0 to 255. 127.5 is the
             // midpoint, so a background at or above it counts as light and gets the light fill.
-            double colorBrightness = (backgroundColor.R + backgroundBrush.Color.G + backgroundBrush.Color.B) / 3d;
+            double colorBrightness = (backgroundBrush.Color.R + backgroundBrush.Color.G + backgroundBrush.Color.B) / 3d;
             bool isLightBackground = colorBrightness >= 127.5 ? true : false;
             this.LayoutRoot.Background = isLightBackground ? new SolidColorBrush(Color.FromArgb(255, 222, 223, 222)) : new SolidColorBrush(Color.FromArgb(255, 24, 28, 24));
         }

@@ -22,7 +22,7 @@ namespace BRARIBEX.Common.Controls.Utils
             int endIndex = beginIndex + length - 1;
             if (endIndex < 0 || beginIndex > endIndex || endIndex >= numOfChar) { return;}
 
-            string countryName = txtBlock.Text;
+            string text = txtBlock.Text;
             Run run = null;
             
             // The existing inlines are replaced. Text was copied above because clearing the
@@ -33,13 +33,13 @@ namespace BRARIBEX.Common.Controls.Utils
             {
                 // plain text before the keyword
                 run = new Run();
-                run.Text = countryName.Substring(0, beginIndex);
+                run.Text = text.Substring(0, beginIndex);
                 txtBlock.Inlines.Add(run);
             }
 
             // highlighted keyword: begin index to end index
             run = new Run();
-            run.Text = countryName.Substring(beginIndex, length);
+            run.Text = text.Substring(beginIndex, length);
             run.Foreground = highlightBrush;
             txtBlock.Inlines.Add(run);
 
@@ -47,7 +47,7 @@ namespace BRARIBEX.Common.Controls.Utils
             {
                 // plain text after the keyword
                 run = new Run();
-                run.Text = countryName.Substring(endIndex + 1, numOfChar - endIndex - 1);
+                run.Text = text.Substring(endIndex + 1, numOfChar - endIndex - 1);
                 txtBlock.Inlines.Add(run);
             }
         }
