@@ -1034,7 +1034,7 @@ namespace BRARIBEX.Common.Controls
     public abstract class AddPageViewModel : PageViewModelBase
     {
         protected AddPageViewModel()
-            : base(string.Format("{0}\\ADDPAGE.dat", "BRARIBEX_COMMON_CONTROLS"))
+            : base(string.Format("{0}\\ADDPAGE.dat", PageStateManager.PAGE_STATE_FILES_DIRECTORY))
         { }
 
         protected sealed override void InitProperty()

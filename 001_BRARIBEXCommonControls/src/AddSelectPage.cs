@@ -133,7 +133,7 @@ namespace BRARIBEX.Common.Controls
         /// read and write the same file.
         /// </summary>
         protected AddSelectPageViewModel()
-            : base(string.Format("{0}\\ADDSELECTPAGE.dat", "BRARIBEX_COMMON_CONTROLS"))
+            : base(string.Format("{0}\\ADDSELECTPAGE.dat", PageStateManager.PAGE_STATE_FILES_DIRECTORY))
         { }
 
         private string appName;

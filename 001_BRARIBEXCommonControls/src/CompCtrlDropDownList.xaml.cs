@@ -85,21 +85,21 @@ namespace BRARIBEX.Common.Controls
                         //  Total pop height
                         sbPop = new Storyboard();
 
-                        DoubleAnimation showProgress1 = new DoubleAnimation();
-                        showProgress1.From = 42;
-                        showProgress1.To = popHeight;
-                        showProgress1.Duration = TimeSpan.FromMilliseconds(350);
-                        Storyboard.SetTarget(showProgress1, listbox1);
-                        Storyboard.SetTargetProperty(showProgress1, new PropertyPath("Height"));
-                        sbPop.Children.Add(showProgress1);
+                        DoubleAnimation childHeight = new DoubleAnimation();
+                        childHeight.From = 42;
+                        childHeight.To = popHeight;
+                        childHeight.Duration = TimeSpan.FromMilliseconds(350);
+                        Storyboard.SetTarget(childHeight, listbox1);
+                        Storyboard.SetTargetProperty(childHeight, new PropertyPath("Height"));
+                        sbPop.Children.Add(childHeight);
 
-                        DoubleAnimation showProgress2 = new DoubleAnimation();
-                        showProgress2.From = 83;
-                        showProgress2.To = rootPopHeight;
-                        showProgress2.Duration = TimeSpan.FromMilliseconds(250);
-                        Storyboard.SetTarget(showProgress2, LayoutRoot);
-                        Storyboard.SetTargetProperty(showProgress2, new PropertyPath("Height"));
-                        sbPop.Children.Add(showProgress2);
+                        DoubleAnimation rootHeight = new DoubleAnimation();
+                        rootHeight.From = 83;
+                        rootHeight.To = rootPopHeight;
+                        rootHeight.Duration = TimeSpan.FromMilliseconds(250);
+                        Storyboard.SetTarget(rootHeight, LayoutRoot);
+                        Storyboard.SetTargetProperty(rootHeight, new PropertyPath("Height"));
+                        sbPop.Children.Add(rootHeight);
 
                         sbPop.Begin();
                         // The Completed handler is attached after Begin, and again on each tap, so
@@ -124,21 +124,21 @@ namespace BRARIBEX.Common.Controls
                         sbReduce = new Storyboard();
 
                         //  Hide (narrow)
-                        DoubleAnimation showProgress1 = new DoubleAnimation();
-                        showProgress1.From = popHeight;
-                        showProgress1.To = 42;
-                        showProgress1.Duration = TimeSpan.FromMilliseconds(250);
-                        Storyboard.SetTarget(showProgress1, listbox1);
-                        Storyboard.SetTargetProperty(showProgress1, new PropertyPath("Height"));
-                        sbReduce.Children.Add(showProgress1);
+                        DoubleAnimation childHeight = new DoubleAnimation();
+                        childHeight.From = popHeight;
+                        childHeight.To = 42;
+                        childHeight.Duration = TimeSpan.FromMilliseconds(250);
+                        Storyboard.SetTarget(childHeight, listbox1);
+                        Storyboard.SetTargetProperty(childHeight, new PropertyPath("Height"));
+                        sbReduce.Children.Add(childHeight);
 
-                        DoubleAnimation showProgress2 = new DoubleAnimation();
-                        showProgress2.From = rootPopHeight;
-                        showProgress2.To = 83;
-                        showProgress2.Duration = TimeSpan.FromMilliseconds(350);
-                        Storyboard.SetTarget(showProgress2, LayoutRoot);
-                        Storyboard.SetTargetProperty(showProgress2, new PropertyPath("Height"));
-                        sbReduce.Children.Add(showProgress2);
+                        DoubleAnimation rootHeight = new DoubleAnimation();
+                        rootHeight.From = rootPopHeight;
+                        rootHeight.To = 83;
+                        rootHeight.Duration = TimeSpan.FromMilliseconds(350);
+                        Storyboard.SetTarget(rootHeight, LayoutRoot);
+                        Storyboard.SetTargetProperty(rootHeight, new PropertyPath("Height"));
+                        sbReduce.Children.Add(rootHeight);
 
                         sbReduce.Begin();
                         // The closed list takes no taps, also when it was closed without a pick.

@@ -88,7 +88,7 @@ namespace BRARIBEX.Common.Controls
         DependencyProperty.Register("MaxLength",
         typeof(Int32),
         typeof(CompCtrlPasswordBox),
-        new PropertyMetadata((Int32)0));
+        new PropertyMetadata(0));
 
         public Int32 MaxLength
         {

@@ -114,7 +114,7 @@ namespace BRARIBEX.Common.Controls
         /// Every subclass shares this one state file name.
         /// </summary>
         protected RearrangeDeletePageViewModel()
-            : base(string.Format("{0}\\REARRANGEDELETEPAGE.dat", "BRARIBEX_COMMON_CONTROLS"))
+            : base(string.Format("{0}\\REARRANGEDELETEPAGE.dat", PageStateManager.PAGE_STATE_FILES_DIRECTORY))
         { }
 
         public string AppName

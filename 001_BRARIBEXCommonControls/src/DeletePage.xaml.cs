@@ -633,11 +633,7 @@ namespace BRARIBEX.Common.Controls
         /// </summary>
         private ScrollViewer GetScrollViewer()
         {
-            ScrollViewer result = null;
-
-            result = this.lbx_delete.ScrollViewer;
-
-            return result;
+            return this.lbx_delete.ScrollViewer;
         }
         #endregion
     }

@@ -73,7 +73,7 @@ namespace BRARIBEX.Common.Controls
     public abstract class DeletePageViewModel : PageViewModelBase
     {
         private readonly string PAGE_STATE_FILE =
-            string.Format("{0}\\DELETEPAGE.dat", "BRARIBEX_COMMON_CONTROLS");
+            string.Format("{0}\\DELETEPAGE.dat", PageStateManager.PAGE_STATE_FILES_DIRECTORY);
 
         private string appName;
         private string title;
@@ -84,7 +84,7 @@ namespace BRARIBEX.Common.Controls
         /// <summary>
         /// Every subclass passes the same state file path to the base.
         /// </summary>
-        protected DeletePageViewModel() : base(string.Format("{0}\\DELETEPAGE.dat", "BRARIBEX_COMMON_CONTROLS")) { }
+        protected DeletePageViewModel() : base(string.Format("{0}\\DELETEPAGE.dat", PageStateManager.PAGE_STATE_FILES_DIRECTORY)) { }
 
         public string AppName
         {

@@ -25,7 +25,7 @@ namespace BRARIBEX.Common.Controls
         /// The state key is fixed, so all rearrange pages share one saved-state file and only one
         /// page's state can be kept at a time.
         /// </summary>
-        protected RearrangePageViewModel() : base(string.Format("{0}\\REARRANGEPAGE.dat", "BRARIBEX_COMMON_CONTROLS"))
+        protected RearrangePageViewModel() : base(string.Format("{0}\\REARRANGEPAGE.dat", PageStateManager.PAGE_STATE_FILES_DIRECTORY))
         {
         }
         /// <summary>Display text of the AppName</summary>

@@ -110,7 +110,7 @@ namespace BRARIBEX.Common.Controls
         /// <summary>
         /// Every SelectPage model uses the same state file, so they all share one saved selection.
         /// </summary>
-        protected SelectPageViewModel() : base(string.Format("{0}\\SELECTPAGE.dat", "BRARIBEX_COMMON_CONTROLS"))
+        protected SelectPageViewModel() : base(string.Format("{0}\\SELECTPAGE.dat", PageStateManager.PAGE_STATE_FILES_DIRECTORY))
         {
         }
 

@@ -45,7 +45,7 @@ namespace BRARIBEX.Common.Controls
         /// Every settings-page view model uses this one state file path, so only one settings
         /// page's state is kept at a time.
         /// </summary>
-        protected SettingPageViewModel() : base(string.Format("{0}\\SETTINGPAGE.dat", "BRARIBEX_COMMON_CONTROLS"))
+        protected SettingPageViewModel() : base(string.Format("{0}\\SETTINGPAGE.dat", PageStateManager.PAGE_STATE_FILES_DIRECTORY))
         {
         }
 

@@ -108,7 +108,7 @@ namespace BRARIBEX.Common.Controls
         /// "BRARIBEX_COMMON_CONTROLS\SIMPLEMULTIPLESELECTPAGE.dat".
         /// </summary>
         protected SimpleMultipleSelectPageViewModel()
-            : base(String.Format("{0}\\SIMPLEMULTIPLESELECTPAGE.dat", "BRARIBEX_COMMON_CONTROLS"))
+            : base(String.Format("{0}\\SIMPLEMULTIPLESELECTPAGE.dat", PageStateManager.PAGE_STATE_FILES_DIRECTORY))
         {
         }
 

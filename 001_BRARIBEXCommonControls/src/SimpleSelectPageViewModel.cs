@@ -12,7 +12,7 @@ namespace BRARIBEX.Common.Controls
         /// <summary>
         /// Every page built on this class passes the same state file name to the base.
         /// </summary>
-        protected SimpleSelectPageViewModel() : base(string.Format("{0}\\SIMPLESELECTPAGE.dat", "BRARIBEX_COMMON_CONTROLS"))
+        protected SimpleSelectPageViewModel() : base(string.Format("{0}\\SIMPLESELECTPAGE.dat", PageStateManager.PAGE_STATE_FILES_DIRECTORY))
         {
         }
 
