@@ -35,6 +35,5 @@ namespace BRARIBEX.Common.Controls
     /// </summary>
     internal class RearrangePageMessenger : PageStateMessenger<RearrangePageSavePageStateMessage, RearrangePageRestorePageStateMessage>
     {
-        // EMPTY_MESSENGER
     }
 }
