@@ -1,13 +1,5 @@
-using Microsoft.Phone.Controls;
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Media;
-using System.Windows.Media.Animation;
-using BRARIBEX.Common.Controls.Utils;
-using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
 
 namespace BRARIBEX.Common.Controls
